@@ -6,7 +6,7 @@ using System.Threading;
 using log4net;
 using Newtonsoft.Json;
 using BELLERO.Client.Common;
-using BELLERO.Client.Common.Error;
+using static BELLERO.Client.Common.Error;
 
 namespace BELLERO.Notify
 {

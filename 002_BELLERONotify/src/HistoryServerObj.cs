@@ -7,6 +7,11 @@ namespace BELLERO.Notify
     /// </summary>
     public class HistoryServerObj
     {
+        /// <summary>
+        /// Orchestrator path that answers the history server address as a JSON string.
+        /// </summary>
+        public static string URI = "/server/history";
+
         public String hostname;
         public int state;
     }

@@ -5,7 +5,7 @@ namespace BELLERO.Notify
 {
 
     using BELLERO.Client.Common;
-    using BELLERO.Client.Common.Error;
+    using static BELLERO.Client.Common.Error;
     using log4net;
     using Newtonsoft.Json;
     using System;
@@ -73,6 +73,12 @@ namespace BELLERO.Notify
         /// </summary>
         private static PipeSecurity CreatePipeSecurity()
         {
+            // Mono has no WindowsIdentity outside Windows; there the pipe keeps the default access
+            // of its platform.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return null;
+            }
             PipeSecurity security = new PipeSecurity();
             security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, AccessControlType.Allow));
             return security;

@@ -24,6 +24,10 @@ namespace BELLERO.Notify
         public static HttpClient viewServer;
         public static HttpClient historyServer;
         public static string viewServerHostname;
+        /// <summary>
+        /// Base of the stock API, on the orchestrator's host.
+        /// </summary>
+        public static string offlineDataStockAPI;
         
         
         static Net(){
@@ -57,7 +61,7 @@ namespace BELLERO.Notify
             } else {
                 orchestrator.BaseAddress = new Uri(defaultServerAddress + "/services/businessprocessmanager/orchestrator/");
             }
-            
+            offlineDataStockAPI = orchestrator.BaseAddress.GetLeftPart(UriPartial.Authority) + "/stockapi";
         }
         
         /// <summary>

@@ -12,9 +12,9 @@ using Newtonsoft.Json;
 using BELLERO.Client.Common;
 using static BELLERO.Client.Common.Common;
 using static BELLERO.Client.Common.Configurator;
-using static BELLERO.Client.Common.Logger;
+using static BELLERO.Notify.Logger;
 using static BELLERO.Client.Common.Strings;
-using static BELLERO.Client.Common.Util;
+using static BELLERO.Notify.Util;
 
 namespace BELLERO.Notify
 {

@@ -10,8 +10,8 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using static BELLERO.Client.Common.Configurator;
-using static BELLERO.Client.Common.Logger;
-using static BELLERO.Client.Common.Net;
+using static BELLERO.Notify.Logger;
+using static BELLERO.Notify.Net;
 using static BELLERO.Client.Common.Strings;
 using System.Runtime.CompilerServices;
 
@@ -219,7 +219,7 @@ namespace BELLERO.Notify
         {
             log.Info("Create Session via Orchestrator");
             // The broker host must be set before the session request below goes to Net.sbc.
-            SbcServerObj sbcBroker = JsonConvert.DeserializeObject<SbcServerObj>(Net.doGetUTF8(Net.orchestrator, BELLERO.Client.Common.SbcServerObj.URI, true, null));
+            SbcServerObj sbcBroker = JsonConvert.DeserializeObject<SbcServerObj>(Net.doGetUTF8(Net.orchestrator, SbcServerObj.URI, true, null));
             sbcHostname = sbcBroker.getHostname();
             Net.initSbc(sbcHostname);
 
@@ -443,6 +443,11 @@ namespace BELLERO.Notify
     /// </summary>
     public class SbcServerObj
     {
+        /// <summary>
+        /// Orchestrator path that names the broker.
+        /// </summary>
+        public static string URI = "/server/sbc";
+
         private String hostname;
 
         private String description;

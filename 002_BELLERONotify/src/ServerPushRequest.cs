@@ -1,13 +1,11 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using BELLERO.Client.Common;
-using BELLERO.Client.Common.Sync;
-using BELLERO.Client.Common.Util;
+using static BELLERO.Notify.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Util;
 
 namespace BELLERO.Notify 
 {

@@ -241,7 +241,15 @@ namespace BELLERO.Client.Common
             JARVIS,
             WWW,
             INTERNAL,
-            RELEASE
+            RELEASE,
+
+            // Client types the add-in (003) tells apart: its ribbon groups show only for the
+            // first four, and EXCEL opens the debug form.
+            BELLERO,
+            SSSA,
+            GarnoNex,
+            SSSAG,
+            EXCEL
         }
 
         public enum OBJECT_TYPE
@@ -263,6 +271,13 @@ namespace BELLERO.Client.Common
             BELLERO_API_ADDIN_CLICK_AUTOMATIC_CHECKBOX = 5118,
             BELLERO_API_ADDIN_FIRSTSTART_EXCEL_VERSION = 5200,
             BELLERO_API_ADDIN_FIRSTSTART_WINDOWS_VERSION = 5201,
+
+            // Names the add-in's import list (003 ListForm) logs under.
+            IMPORT = BELLERO_API_ADDIN_NEW_MANUAL_UPDATE_4_RECEIVER,
+            MANUAL_IMPORT = BELLERO_API_ADDIN_NEW_MANUAL_UPDATE_4_RECEIVER,
+            IMPORT_RT = BELLERO_API_ADDIN_NEW_AUTOMATIC_UPDATE_4_RECEIVER,
+            MANUAL_IMPORT_RT = BELLERO_API_ADDIN_NEW_AUTOMATIC_UPDATE_4_RECEIVER,
+            IMPORT_RT_NO_PERMISSION = BELLERO_API_ADDIN_CLICK_AUTOMATIC_CHECKBOX,
         }
 
         public static bool getNotificationEnable(ViewBase view, long timestamp = 0)
@@ -405,7 +420,15 @@ namespace BELLERO.Client.Common
     public enum ClientType
     {
         EXCEL,
-        POWERPOINT
+        POWERPOINT,
+        Notify,
+
+        // Name the add-in's sync engine (003 SheetExport) uses for the same value.
+        RPC = EXCEL,
+
+        // Names the add-in (003 Client) uses for the same value.
+        DESKTOP = EXCEL,
+        CLIENT_EXCEL = EXCEL
     }
 
     public enum ExcelType
@@ -416,13 +439,34 @@ namespace BELLERO.Client.Common
         OPENDATA,
         FORM,
         COEDIT,
+        NOTEBOOK,
+        DASH,
+        CHART,
+        MARKET,
+
+        // Names the add-in (003 Client BELLEROObj) reads from view metadata.
+        EXCEL_WORKBOOK = VIEW,
+        EXCEL_CHART = CHART,
+        EXCEL_FORM = FORM,
+        EXCEL_COEDIT = COEDIT,
+        EXCEL_LIST_OBJECT = 100,
+        EXCEL_REFERENCE = 101,
     }
 
     public enum FileType
     {
         FULL,
         DELTA,
-        OPTIONAL
+        OPTIONAL,
+
+        // Names the tray program (002) uses for the same values.
+        VIEW_FILE = FULL,
+        OLD_XLS_FILE = OPTIONAL,
+
+        // Names the add-in's sync engine (003 SheetExport) uses for the same values.
+        BUF = FULL,
+        DATA = FULL,
+        DELTA_CELL = DELTA
     }
 
     public enum ObjType
@@ -435,6 +479,93 @@ namespace BELLERO.Client.Common
         SHARING,
         SYNC,
         COEDIT,
+        Dash,
+        Spreadsheet,
+        Market,
+        VIEW_FILE,
+
+        // Names the tray program (002) uses for the same values.
+        Notebook = CONNECTION,
+        Form = FORM,
+
+        // Names the add-in's sync engine and self-tests (003 SheetExport) use. The five kinds that
+        // BuildPutData serializes (CELL_RANGE, FULL_TABLE, EXTRA_TABLE, FULL_CHART, IMAGE) are the
+        // kinds the engine pushes.
+        ORIGINAL = 100,
+        VIEW = 101,
+        COEDIT_VIEW = 102,
+        COEDIT_ORIGINAL = 103,
+        VIEW_COEDIT_BCK = 104,
+        VIEW_PARTIAL = 105,
+        EXPORT = 106,
+        NEW_CHART = 107,
+        CHART = 108,
+        PICTURE = 109,
+        Graphic = 110,
+        CELL = 111,
+        COLUMN = 112,
+        ROW = 113,
+        RANGE = 114,
+        Region = 115,
+        Table = 116,
+        AGGREGATE_TABLE = 117,
+        PIVOT_TABLE = 118,
+        EMBEDDED_CHART_OBJECT = 119,
+        WORKBOOK = 120,
+        WORKSHEET = 121,
+        MERGE = 122,
+        MERGE_S = 123,
+        MASK = 124,
+        ADHOC = 125,
+        CHAT = 126,
+        FILE = 127,
+        INTEGRATION = 128,
+        UNIT = 129,
+        remote = 130,
+        Snapshot = SNAPSHOT,
+        view = VIEW,
+        VIEW_COEDIT = COEDIT_VIEW,
+        Export = EXPORT,
+        Chart = CHART,
+        Picture = PICTURE,
+        Cell = CELL,
+        WS = WORKSHEET,
+        SHEET = WORKSHEET,
+        CELL_RANGE = ORIGINAL,
+        FULL_TABLE = EXPORT,
+        EXTRA_TABLE = COEDIT_ORIGINAL,
+        FULL_CHART = COEDIT,
+        IMAGE = VIEW,
+
+        // Names the add-in (003 Client: ribbon menus, context menu, import list, task pane) uses.
+        WorkSheet = WORKSHEET,
+        BELLEROCoedit = COEDIT,
+        CO_EDIT = COEDIT,
+        View = VIEW,
+        FormRow = 200,
+        FormMySent = 201,
+        Recipient = 202,
+        Standalone = 203,
+        Sender = 204,
+        BELLEROTable = 205,
+        Reference = 206,
+        STOCKS = 207,
+        STREAM = 208,
+        SHARED_RANGE = 209,
+        CHART_VIEW = 210,
+        MARKET_IMAGE = 211,
+        XLS = 212,
+        XLSM = 213,
+        READONLY = 214,
+        READONLYCOEDIT = 215,
+        PIVOT = 216,
+        SYNC_FOLDER = 217,
+        SYNC_VIEW_MANAGE = 218,
+        ENTIRE_WORKBOOK = 219,
+        ENTIRE_WORKBOOK_REAL_TIME = 220,
+        REAL_TIME = 221,
+        BOOK = 222,
+        User = 223
     }
 
     public enum BELLEROGetType
@@ -482,7 +613,134 @@ namespace BELLERO.Client.Common
         PUBLISHED_VIEW_DETAIL,
         SUBSCRIBE_LIST,
 
-        DISCONNECT = 99
+        DISCONNECT = 99,
+
+        // Names the tray program (002) uses for the same values (these numbers cross the pipes).
+        Pull = PULL,
+        Push = PUSH,
+        PushEBOR = UPDATE,
+        GetObjectListPaging = VIEW_LIST,
+        GetBELLEROObjectUpdates = OBJECTLIST_UPDATE,
+        EventCreate = EVENT_CREATION,
+        EventUpdate = EVENT_UPDATE,
+        EventImport = EVENT_IMPORT,
+        EventRefresh = EVENT_REFRESH,
+        EventForm = EVENT_FORM,
+        UserFeature = USER_FEATURES,
+        Feature = GLOBAL_FEATURES,
+        AddressBook = ADDRESSBOOK_CONTACTS,
+        GroupTag = ADDRESSBOOK_GROUPS,
+        LogIn = LOGIN,
+        GetForm = GET_FORM,
+        PullList = PULL_LIST,
+        Recalculate = RECALCULATE,
+        Subscribe = SUBSCRIBE,
+        Unsubscribe = UNSUBSCRIBE,
+        Tickers = GET_TICKERS,
+        GetStockView = GET_STOCK_VIEW,
+        GetCustomStockView = GET_CUSTOM_STOCK,
+        MarketSubscribe = TSPACE_SUBSCRIBE,
+        MarketUnsubscribe = TSPACE_UNSUBSCRIBE,
+        CreateView = CREATE_TSPACE_VIEW,
+        Publish = PUBLISH_VIEW,
+        GetViewForm = GET_VIEW,
+        GetPublishedListPaging = VIEW_LIST_PUBLISHED,
+        UpdateKey = UPDATE_KEY,
+        LockSharing = LOCK_COEDIT,
+        UnlockSharing = UNLOCK_COEDIT,
+        SharingObject = GET_COEDIT_OBJ,
+        Sharing = GET_COEDIT,
+        Unlink = EVENT_UNLINK,
+        CheckRecipients = CHECK_RECIPIENTS,
+        RetrieveFile = REFRESH_HISTORY,
+        GetMarketView = GET_TSPACE_VIEW,
+        GetFormDetail = PUBLISHED_VIEW_DETAIL,
+        Logout = DISCONNECT,
+
+        // Names the add-in's pipe client (003 SheetExport PipeBridge.SendRequest) switches on. Each is
+        // the value whose request the tray program reads in the envelope that case builds.
+        GetAllStaticWorkbook = VIEW_LIST,
+        GetAllStaticWorksheet = EVENT_CREATION,
+        GetAllStaticNamedRange = EVENT_UPDATE,
+        GetAllStaticOption = EVENT_IMPORT,
+        GetAllStaticEnumItem = EVENT_REFRESH,
+        GetAllDynamicOption = EVENT_FORM,
+        ClientFunctionResponse = PUBLISH_VIEW,
+        GetAllReactiveType = VIEW_LIST_PUBLISHED,
+        GetAllReactiveObject = UPDATE_KEY,
+        GetAllReactiveShow = LOCK_COEDIT,
+        GetAllReactiveHideRow = UNLOCK_COEDIT,
+        GetAllReactiveHideColumn = GET_COEDIT_OBJ,
+        GetAllReactiveLockRow = GET_COEDIT,
+        GetAllReactiveLockColumn = EVENT_UNLINK,
+        GetAllReactiveMethod = CHECK_RECIPIENTS,
+        GetAllReactiveValidation = REFRESH_HISTORY,
+        Execution = PUBLISHED_VIEW_DETAIL,
+        GetObjectLists = OBJECTLIST_UPDATE,
+        PullChangesFromWx = PULL,
+        GetAllServerState = PULL_LIST,
+        GetFromPrimary = PUSH,
+        GetFromLocation = UPDATE,
+        GetFromPosition = CREATE_TSPACE_VIEW,
+        FormRequest = GET_FORM,
+        FormRequestEditor = GET_VIEW,
+        GetAssessments = GET_TSPACE_VIEW,
+        Close = DISCONNECT,
+        IsAuthenticated = USER_FEATURES,
+        GetFunctions = GLOBAL_FEATURES,
+        GetEnumSuggestions = ADDRESSBOOK_CONTACTS,
+        RecoveryFromWxRestart = ADDRESSBOOK_GROUPS,
+        Authenticate = LOGIN,
+        GetGridViews = GET_TICKERS,
+        SelectStockView = GET_STOCK_VIEW,
+        CreateStockView = GET_CUSTOM_STOCK,
+        OutOfSequence = SUBSCRIBE,
+        SubmitChange = UNSUBSCRIBE,
+
+        // Names the add-in's sync engine and self-tests (003 SheetExport) use for the same values:
+        // queued actions name the event they log, and a queued pipe request is a subscribe or an
+        // unsubscribe envelope.
+        CREATE = EVENT_CREATION,
+        SAVE_SHARED_INFO = EVENT_CREATION,
+        IMPORT = EVENT_IMPORT,
+        SAVE_BELLERO = EVENT_IMPORT,
+        REFRESH = EVENT_REFRESH,
+        GET_SHEET_NO_META = EVENT_REFRESH,
+        UNKNOWN_PULL = EVENT_REFRESH,
+        MERGE = EVENT_REFRESH,
+        UPDATE_CELLS = UPDATE,
+        UNLINK = EVENT_UNLINK,
+        PIPE_REQUEST = SUBSCRIBE,
+        PIPE_NOTIFY = UNSUBSCRIBE,
+        DeleteFile = DELETE_FILE,
+        LOCK_SHARING = LOCK_COEDIT,
+        UNLOCK_SHARING = UNLOCK_COEDIT,
+        REFRESH_COEDIT = GET_COEDIT,
+        UPDATE_ICON = UPDATE_ICON_UPDATED,
+        PUBLISH = PUBLISH_VIEW,
+        CLIENT_LOGIN = LOGIN,
+        Login = LOGIN,
+        login = LOGIN,
+        LOGIN_USER = LOGIN,
+        REGISTER = LOGIN,
+
+        // Add-in (003 SheetExport) names with no counterpart in the tray program.
+        EDITING = 100,
+        UpdateCollection = 101,
+        UpdateObjectMap = 102,
+
+        // Names the add-in (003 Client) sends: address book, view lookups, (un)subscribe
+        // envelopes it builds itself, tickers and the task pane's history refresh.
+        AB_GET_CONTACT = ADDRESSBOOK_CONTACTS,
+        AB_GET_GROUPS = ADDRESSBOOK_GROUPS,
+        VIEW_GET = GET_VIEW,
+        GET_VIEW_GET_BY_SYNC_INDEX = GET_VIEW,
+        SUBSCRIPTION = SUBSCRIBE,
+        POST_VIEW_SUBSCRIBE = SUBSCRIBE,
+        POST_VIEW_GET_REFRESH = SUBSCRIBE,
+        POST_VIEW_UNSUBSCRIBE = UNSUBSCRIBE,
+        LIST_OF_TICKERS = GET_TICKERS,
+        REFRESH_VIEWS = REFRESH_HISTORY
     }
 
     public enum Sorting
@@ -498,21 +756,88 @@ namespace BELLERO.Client.Common
         SBC_STATE,
         FORCE_DELETE_METADATA,
         FORCE_DELETE_USER,
-        CLIENT_MESSAGE
+        CLIENT_MESSAGE,
+
+        // Names the tray program (002) uses for the same values.
+        Update = UPDATE,
+        UpdateEventResponse = UPDATE,
+        CreateEventResponse = FORM_UPDATE,
+        SbcResponse = SBC_STATE,
+        DeleteMetadataResponse = FORCE_DELETE_METADATA,
+        YouAreDeletedResponse = FORCE_DELETE_USER,
+        PushArtifactResponse = CLIENT_MESSAGE,
+
+        // Names the add-in (003 SheetExport ProcessResponseQueue) uses for the same values.
+        CON_FAILED = CLIENT_MESSAGE,
+        DELETED_VIEW = FORCE_DELETE_METADATA,
+        DELET_USR = FORCE_DELETE_USER,
+        SBC = SBC_STATE,
+        PARTIALREFRAGMENT = FORM_UPDATE
     }
 
     public enum ViewState
     {
         PRIVATE,
         MARKET_READY,
-        PUBLISHED
+        PUBLISHED,
+        Open,
+        Lock,
+
+        // Names the add-in's self-tests (003 SheetExport) use, with no counterpart.
+        EDIT = 100,
+        NORMAL = 101,
+        VIEW = 102,
+        live = 103,
+
+        // Names the add-in (003 Client) uses.
+        LIVE = live,
+        ACTIVE = 200,
+        LISTEDDELETED = 201,
+        LISTEDRECEIVED = 202,
+        FORK = 203,
+        DELETE = 204,
+        CLOSED = 205,
+        FINISHED = 206
     }
 
     public enum ViewPermissionType
     {
         NULL = -1,
         ONLY_PULL,
-        PUSH_AND_PULL
+        PUSH_AND_PULL,
+
+        // Names the add-in's sync engine (003 SheetExport) uses for the same values.
+        READ = ONLY_PULL,
+        READ_ONLY = ONLY_PULL,
+        RO = ONLY_PULL,
+        ReadOnly = ONLY_PULL,
+        VIEW = ONLY_PULL,
+        PERMISSION_TYPE_VIEW = ONLY_PULL,
+        WRITE = PUSH_AND_PULL,
+        READ_WRITE = PUSH_AND_PULL,
+        RW = PUSH_AND_PULL,
+        EDIT = PUSH_AND_PULL,
+        PERMISSION_TYPE_EDIT = PUSH_AND_PULL,
+
+        // Add-in (003 SheetExport) names with no counterpart.
+        FORMULAS = 100,
+        LOCKED = 101,
+        OWNER = 102,
+        SaveAsNewWorkbook = 103,
+
+        // Names the add-in (003 Client) uses: the receiving and the sending side of a view.
+        NONE = NULL,
+        RECEIVER = ONLY_PULL,
+        CONSUMER = ONLY_PULL,
+        VIEWER_PERM = ONLY_PULL,
+        SENDER = PUSH_AND_PULL,
+        PROVIDER = PUSH_AND_PULL,
+        Editable = PUSH_AND_PULL,
+        AUTOREAD = 200,
+        OVERLAY = 201,
+        UNKNOWN = 202,
+        CAN_IMPORT = 203,
+        EXECUTE = 204
     }
 
     public enum NotificationType
@@ -525,12 +850,17 @@ namespace BELLERO.Client.Common
         DELETE_METADATA,
         UNLINK_VIEW,
         IMPORT_VIEW,
-        REFRESH_VIEW
+        REFRESH_VIEW,
+        View
     }
 
     public enum ViewCategory
     {
         OTHER,
-        STOCK
+        STOCK,
+
+        // Names the add-in (003 Client) uses.
+        File,
+        NOTIFICATION
     }
 }

@@ -52,6 +52,15 @@ namespace BELLERO.Client.Common
         public bool autoHighlightsEnabled { get; set; }
         public bool enableUnauthentication { get; set; }
         public bool activation { get; set; }
+        /// <summary>
+        /// Orchestrator path where the user's public key is uploaded; not stored in the config file.
+        /// </summary>
+        public string userKeyWebService { get; set; } = "/user/key";
+
+        /// <summary>
+        /// Value of authenticationType when the server uses PIN authentication.
+        /// </summary>
+        public static string AUTH_PIN = "pin";
 
         /// <summary>
         /// Turns the culture id into a Culture and passes everything on to the main constructor.

@@ -31,6 +31,15 @@ namespace BELLERO.Client.Common
             this.tagged = tagged;
         }
 
+        /// <summary>
+        /// A view notification without form, user and sender ids (null) and not tagged.
+        /// </summary>
+        public Message(NotificationType notificationType, string sender, string senderMail, string description,
+            string metadata, long timestamp, string viewId, string viewServer, ClientType clientType)
+            : this(notificationType, sender, senderMail, description, metadata, timestamp, viewId, viewServer, clientType, null, null, null, null, false)
+        {
+        }
+
         public string viewId { get; private set; }
 
         /// <summary>

@@ -50,6 +50,22 @@ namespace BELLERO.Client.Common
         }
 
         /// <summary>
+        /// Without exportFormula, which stays false.
+        /// </summary>
+        public Metadata(bool is_table, bool has_headers, int rows, int cols, ExcelType excelType, bool is_form, int unlockedRow, int unlockedColumn, int unlockedRows, int unlockedCols, string coedit_id, string coedit_viewserver)
+            : this(is_table, has_headers, rows, cols, excelType, is_form, unlockedRow, unlockedColumn, unlockedRows, unlockedCols, coedit_id, coedit_viewserver, false)
+        {
+        }
+
+        /// <summary>
+        /// Without coedit id and server (null) and exportFormula (false).
+        /// </summary>
+        public Metadata(bool is_table, bool has_headers, int rows, int cols, ExcelType excelType, bool is_form, int unlockedRow, int unlockedColumn, int unlockedRows, int unlockedCols)
+            : this(is_table, has_headers, rows, cols, excelType, is_form, unlockedRow, unlockedColumn, unlockedRows, unlockedCols, null, null, false)
+        {
+        }
+
+        /// <summary>
         /// Same as the JSON constructor, but excelType is derived from objType. Any other objType
         /// leaves excelType at its default.
         /// </summary>

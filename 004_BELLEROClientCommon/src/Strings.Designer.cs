@@ -2151,5 +2151,377 @@ namespace BELLERO.Client.Common {
                 return ResourceManager.GetString("YES", resourceCulture);
             }
         }
+        
+        public static string AUTOMATIC_RT_NOT_AVAILABLE_ALL_SYNC1 {
+            get {
+                return ResourceManager.GetString("AUTOMATIC_RT_NOT_AVAILABLE_ALL_SYNC1", resourceCulture);
+            }
+        }
+        
+        public static string AUTOMATIC_RT_NOT_AVAILABLE_ALL_SYNC2 {
+            get {
+                return ResourceManager.GetString("AUTOMATIC_RT_NOT_AVAILABLE_ALL_SYNC2", resourceCulture);
+            }
+        }
+        
+        public static string ERROR_DURING_CONFIGURATION {
+            get {
+                return ResourceManager.GetString("ERROR_DURING_CONFIGURATION", resourceCulture);
+            }
+        }
+        
+        public static string ERROR_STR1 {
+            get {
+                return ResourceManager.GetString("ERROR_STR1", resourceCulture);
+            }
+        }
+        
+        public static string ERROR_TRYING_GENERATE_KEYS {
+            get {
+                return ResourceManager.GetString("ERROR_TRYING_GENERATE_KEYS", resourceCulture);
+            }
+        }
+        
+        public static string EXCEPTION_404 {
+            get {
+                return ResourceManager.GetString("EXCEPTION_404", resourceCulture);
+            }
+        }
+        
+        public static string EXCEPTION_409 {
+            get {
+                return ResourceManager.GetString("EXCEPTION_409", resourceCulture);
+            }
+        }
+        
+        public static string EXCEPTION_WRONG_PW {
+            get {
+                return ResourceManager.GetString("EXCEPTION_WRONG_PW", resourceCulture);
+            }
+        }
+        
+        public static string English {
+            get {
+                return ResourceManager.GetString("English", resourceCulture);
+            }
+        }
+        
+        public static string GETVIEWS_LEAVECONTROL_ONMYVIEW_SUBSCMSG {
+            get {
+                return ResourceManager.GetString("GETVIEWS_LEAVECONTROL_ONMYVIEW_SUBSCMSG", resourceCulture);
+            }
+        }
+        
+        public static string GETVIEWS_LEAVECONTROL_ONMYVIEW_SUBSTITLE {
+            get {
+                return ResourceManager.GetString("GETVIEWS_LEAVECONTROL_ONMYVIEW_SUBSTITLE", resourceCulture);
+            }
+        }
+        
+        public static string INSTALLER_PATH {
+            get {
+                return ResourceManager.GetString("INSTALLER_PATH", resourceCulture);
+            }
+        }
+        
+        public static string Indonesian {
+            get {
+                return ResourceManager.GetString("Indonesian", resourceCulture);
+            }
+        }
+        
+        public static string LOCK_PROTECTED_RANGE_ERROR {
+            get {
+                return ResourceManager.GetString("LOCK_PROTECTED_RANGE_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string LOG_CURRENT_SHEET {
+            get {
+                return ResourceManager.GetString("LOG_CURRENT_SHEET", resourceCulture);
+            }
+        }
+        
+        public static string LOG_CURRENT_SHEET_ONLY {
+            get {
+                return ResourceManager.GetString("LOG_CURRENT_SHEET_ONLY", resourceCulture);
+            }
+        }
+        
+        public static string LOG_CURRENT_SHEET_ONLY_MANUAL {
+            get {
+                return ResourceManager.GetString("LOG_CURRENT_SHEET_ONLY_MANUAL", resourceCulture);
+            }
+        }
+        
+        public static string LOG_MANUAL_IMPORT {
+            get {
+                return ResourceManager.GetString("LOG_MANUAL_IMPORT", resourceCulture);
+            }
+        }
+        
+        public static string PASSWORD {
+            get {
+                return ResourceManager.GetString("PASSWORD", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_ACTIVATED {
+            get {
+                return ResourceManager.GetString("PLUGIN_ACTIVATED", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_AFTER_STARTUP {
+            get {
+                return ResourceManager.GetString("PLUGIN_AFTER_STARTUP", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_CLOSING {
+            get {
+                return ResourceManager.GetString("PLUGIN_CLOSING", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_ERROR_ACTIVATION {
+            get {
+                return ResourceManager.GetString("PLUGIN_ERROR_ACTIVATION", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_ERROR_LOAD {
+            get {
+                return ResourceManager.GetString("PLUGIN_ERROR_LOAD", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_ERROR_REG_MSG {
+            get {
+                return ResourceManager.GetString("PLUGIN_ERROR_REG_MSG", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_LOADED_ABOUT {
+            get {
+                return ResourceManager.GetString("PLUGIN_LOADED_ABOUT", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_LOADING {
+            get {
+                return ResourceManager.GetString("PLUGIN_LOADING", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_LOADING_ABOUT {
+            get {
+                return ResourceManager.GetString("PLUGIN_LOADING_ABOUT", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_LOADING_ABOUT_DELAY {
+            get {
+                return ResourceManager.GetString("PLUGIN_LOADING_ABOUT_DELAY", resourceCulture);
+            }
+        }
+        
+        public static string PLUGIN_STARTED_VERSION {
+            get {
+                return ResourceManager.GetString("PLUGIN_STARTED_VERSION", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_DESCRIPTION_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_DESCRIPTION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ENABLED_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ENABLED_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ERROR_XML {
+            get {
+                return ResourceManager.GetString("RIBBON_ERROR_XML", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ERROR_XML_LOAD {
+            get {
+                return ResourceManager.GetString("RIBBON_ERROR_XML_LOAD", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_GETCONTENT_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_GETCONTENT_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_GETIMAGE_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_GETIMAGE_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_GROUP_VISIBLE_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_GROUP_VISIBLE_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_HELP_LABEL {
+            get {
+                return ResourceManager.GetString("RIBBON_HELP_LABEL", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_HISTORY_PRESSED_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_HISTORY_PRESSED_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_LABEL_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_LABEL_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ONACTIONTOGGLE_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ONACTIONTOGGLE_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ONACTION_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ONACTION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ONRECEIVEACTION_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ONRECEIVEACTION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ONSELECTACTION_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ONSELECTACTION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ONSENDACTION_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ONSENDACTION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ONTAKEPERMISSIONACTION_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ONTAKEPERMISSIONACTION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ONTAKEUNLINKACTION_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ONTAKEUNLINKACTION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_ONUPDATETEMPLATEACTION_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_ONUPDATETEMPLATEACTION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_SCREENTIP_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_SCREENTIP_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_SELECT2007 {
+            get {
+                return ResourceManager.GetString("RIBBON_SELECT2007", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_SUPERTIP_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_SUPERTIP_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_TOGGLE_LABEL_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_TOGGLE_LABEL_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_TOGGLE_PRESSED_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_TOGGLE_PRESSED_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string RIBBON_VISIBILITY_ERROR {
+            get {
+                return ResourceManager.GetString("RIBBON_VISIBILITY_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string SSSOBJREFRAGMENT_FORMMSG {
+            get {
+                return ResourceManager.GetString("SSSOBJREFRAGMENT_FORMMSG", resourceCulture);
+            }
+        }
+        
+        public static string SSSOBJREFRAGMENT_FORMTILE {
+            get {
+                return ResourceManager.GetString("SSSOBJREFRAGMENT_FORMTILE", resourceCulture);
+            }
+        }
+        
+        public static string Spanish {
+            get {
+                return ResourceManager.GetString("Spanish", resourceCulture);
+            }
+        }
+        
+        public static string UNDO_ERROR {
+            get {
+                return ResourceManager.GetString("UNDO_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string UNLOCK_PROTECTED_RANGE_ERROR {
+            get {
+                return ResourceManager.GetString("UNLOCK_PROTECTED_RANGE_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_PROCESS_NAME {
+            get {
+                return ResourceManager.GetString("UPGRADE_PROCESS_NAME", resourceCulture);
+            }
+        }
+        
+        public static string USER_FEATURES_ERROR {
+            get {
+                return ResourceManager.GetString("USER_FEATURES_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string VALIDATING_LOGIN_VALUES {
+            get {
+                return ResourceManager.GetString("VALIDATING_LOGIN_VALUES", resourceCulture);
+            }
+        }
     }
 }

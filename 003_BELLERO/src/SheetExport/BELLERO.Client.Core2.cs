@@ -51,7 +51,7 @@ namespace SheetExport
                     table.Sheet.Delete();
                     // After the cut, the table is looked up at its new place on space.ws.
                     NetOffice.ExcelApi.ListObject listObject = space.ws.Cells[table.row, table.col].ListObject;
-                    var text = ReadTableRegion(CsvReader.ReadFile(response.fileName), table);
+                    var text = ReadTableRegion(CsvReader.Read(response.fileName), table);
                     // A one-row region is the header only. The first cell is written separately
                     // from the rest of the row.
                     if (text.GetLength(0) == 1)

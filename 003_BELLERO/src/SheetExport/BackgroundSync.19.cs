@@ -6,12 +6,10 @@ using NetOffice.ExcelApi;
 using BELLERO.Client;
 using BELLERO.Client.Common;
 using BELLERO.Client.Changes.Excel;
-using BELLERO.Client.ExcelDnaWindows;
 using System.Windows.Forms;
 using Application = NetOffice.ExcelApi.Application;
 using Excel = NetOffice.ExcelApi;
 using BELLERO.Client.Common;
-using BELLERO.Client.Utility.Common;
 namespace SheetExport
 {
     internal partial class BackgroundSync
@@ -50,7 +48,7 @@ namespace SheetExport
                             // refused.
                             try
                             {
-                                (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                ((worksheet as Worksheet).Application as Excel.Application).Undo();
                             }
                             catch (Exception ec)
                             {
@@ -90,7 +88,7 @@ namespace SheetExport
                                             DialogResult result = myBox.ShowDialog(); myBox.Dispose();
                                             try
                                             {
-                                                (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                                ((worksheet as Worksheet).Application as Excel.Application).Undo();
                                             }
                                             catch (Exception ec)
                                             {
@@ -131,7 +129,7 @@ namespace SheetExport
                                             DialogResult result = myBox.ShowDialog(); myBox.Dispose();
                                             try
                                             {
-                                                (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                                ((worksheet as Worksheet).Application as Excel.Application).Undo();
                                             }
                                             catch (Exception ec)
                                             {
@@ -173,7 +171,7 @@ namespace SheetExport
                                                 DialogResult result = myBox.ShowDialog(); myBox.Dispose();
                                                 try
                                                 {
-                                                    (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                                    ((worksheet as Worksheet).Application as Excel.Application).Undo();
                                                 }
                                                 catch (Exception ec)
                                                 {
@@ -210,7 +208,7 @@ namespace SheetExport
                                                 myBox.ShowDialog(); myBox.Dispose();
                                                 try
                                                 {
-                                                    (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                                    ((worksheet as Worksheet).Application as Excel.Application).Undo();
                                                 }
                                                 catch (Exception ec)
                                                 {
@@ -238,7 +236,7 @@ namespace SheetExport
                                     DialogResult result = myBox.ShowDialog(); myBox.Dispose();
                                     try
                                     {
-                                        (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                        ((worksheet as Worksheet).Application as Excel.Application).Undo();
                                     }
                                     catch (Exception ec)
                                     {
@@ -305,7 +303,7 @@ namespace SheetExport
                                 DialogResult result = myBox.ShowDialog(); myBox.Dispose();
                                 try
                                 {
-                                    (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                    ((worksheet as Worksheet).Application as Excel.Application).Undo();
                                 }
                                 catch (Exception ec)
                                 {
@@ -338,7 +336,7 @@ namespace SheetExport
                                 DialogResult result = myBox.ShowDialog(); myBox.Dispose();
                                 try
                                 {
-                                    (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                    ((worksheet as Worksheet).Application as Excel.Application).Undo();
                                 }
                                 catch (Exception ec)
                                 {
@@ -520,7 +518,7 @@ namespace SheetExport
                                             DialogResult result = myBox.ShowDialog(); myBox.Dispose();
                                             try
                                             {
-                                                (((worksheet as Worksheet).Application as Excel.Application).Undo());
+                                                ((worksheet as Worksheet).Application as Excel.Application).Undo();
                                             }
                                             catch (Exception ec)
                                             {

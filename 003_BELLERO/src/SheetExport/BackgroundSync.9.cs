@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using NetOffice.ExcelApi;
 using NetOffice.ExcelApi.Enums;
 using BELLERO.Client;
+using Common = BELLERO.Client.Common;
 
 namespace SheetExport
 {

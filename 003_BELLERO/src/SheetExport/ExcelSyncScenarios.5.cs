@@ -12,7 +12,7 @@ namespace SheetExport
     /// through PipeBridge. It runs its scenario, then writes the saved values back and logs in
     /// again so the user's own session is restored.
     /// </summary>
-    class ExcelSyncScenarios
+    partial class ExcelSyncScenarios
     {
         /// <summary>
         /// Compares two ranges by shape first and then cell by cell. Any difference in row or

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BELLERO.Client;
 using Common = BELLERO.Client.Common;
+using Error = BELLERO.Client.Common.Error;
 
 namespace SheetExport
 {

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 using NetOffice.ExcelApi;
 using Office = NetOffice.OfficeApi;
 using System.Reflection;
-using BELLERO.Client.Addin;
+using static BELLERO.Client.Addin;
 using BELLERO.Client;
 using System.Threading;
 using System.Diagnostics;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using BELLERO.Client;
+using Common = BELLERO.Client.Common;
 using NetOffice.ExcelApi;
 using System.IO;
 namespace SheetExport {

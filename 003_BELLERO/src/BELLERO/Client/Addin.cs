@@ -213,6 +213,32 @@ namespace BELLERO.Client
         public static bool Visible2013 = false;
 		public static bool ctpNeedsRefresh = false;
 
+        public static bool IsOffice2007 { get { return v2007; } }
+        public static bool IsOffice2010 { get { return v2010; } }
+
+        /// <summary>
+        /// Tags of the entries the right-click menu adds to the cell command bars (RIBBON_*) and
+        /// to the table command bars (DRILL_*). They all start with Globals.tagPrefix, so
+        /// Core.ResetCommandBars finds and removes them.
+        /// </summary>
+        public const string RIBBON_BELLERO_TOOL = Globals.tagPrefix + "Tool";
+        public const string DRILL_BELLERO_TOOL = Globals.tagPrefix + "DrillTool";
+        public const string RIBBON_BELLERO_POPMENU = Globals.tagPrefix + "PopMenu";
+        public const string DRILL_BELLERO_POPMENU = Globals.tagPrefix + "DrillPopMenu";
+        public const string POPUP_BUTTON_SELECT = Globals.tagPrefix + "Select";
+        public const string POPUP_BUTTON_IMPORT = Globals.tagPrefix + "Import";
+        public const string POPUP_BUTTON_EXPORT = Globals.tagPrefix + "Export";
+        public const string POPUP_BUTTON_SWITCH = Globals.tagPrefix + "Switch";
+        public const string POPUP_BUTTON_COEDIT = Globals.tagPrefix + "Coedit";
+        public const string DRILL_BUTTON_SELECT = Globals.tagPrefix + "DrillSelect";
+        public const string DRILL_BUTTON_IMPORT = Globals.tagPrefix + "DrillImport";
+        public const string DRILL_BUTTON_EXPORT = Globals.tagPrefix + "DrillExport";
+        public const string DRILL_BUTTON_SWITCH = Globals.tagPrefix + "DrillSwitch";
+        public const string DRILL_BUTTON_COEDIT = Globals.tagPrefix + "DrillCoedit";
+        public const string DRILL_BUTTON_STOCK_STOP = Globals.tagPrefix + "DrillStockStop";
+        public const string RIBBON_BUTTON_UPLOAD = Globals.tagPrefix + "Upload";
+        public const string RIBBON_BUTTON_PREFERENCES = Globals.tagPrefix + "Preferences";
+
         private static readonly string REGISTRY_CLIENTS_KEY = Constants.HKEY + @"Software\Microsoft\Office\Excel\Addins\";
         private static readonly string MY_ADDIN_KEY = BELLERO.Client.Common.Strings.SPREADSHEETSPACE;
         private static readonly string FRIENDLY_NAME = BELLERO.Client.Common.Strings.SPREADSHEETSPACE;

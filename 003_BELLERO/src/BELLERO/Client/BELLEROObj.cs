@@ -910,6 +910,64 @@ namespace BELLERO.Client
 		}
 
 		/// <summary>
+		/// Key of the object in the right-click menu and its pages: the local id.
+		/// </summary>
+		[JsonIgnore]
+		public string code
+		{
+			get { return localId; }
+		}
+
+		/// <summary>
+		/// First cell of the object on its sheet, or CellDesignator.INVALID while the object is
+		/// not placed on a sheet.
+		/// </summary>
+		[JsonIgnore]
+		public CellDesignator realRange
+		{
+			get
+			{
+				if (ws == null || firstRow < 1 || firstCol < 1)
+				{
+					return CellDesignator.INVALID;
+				}
+				return new CellDesignator(firstRow, firstCol, ws.Name);
+			}
+		}
+
+		/// <summary>
+		/// Takes (true) or gives back (false) the editing lock of a co-edited object. Returns
+		/// whether the object is in the asked state afterwards.
+		/// </summary>
+		public bool setCoEditLock(bool lockIt)
+		{
+			if (lockIt)
+			{
+				RibbonCommands.LockCoedit(this, true);
+				return locked;
+			}
+			return !RibbonCommands.ResolveCoeditConflict(this, true);
+		}
+
+		/// <summary>
+		/// The user's permission on this full-sheet object is not known: the object is kept
+		/// read-only until a refresh tells it.
+		/// </summary>
+		public void setUnknown()
+		{
+			readOnlyMode = true;
+		}
+
+		/// <summary>
+		/// Ends a change made from the right-click menu: the ribbon menus and the task pane are
+		/// rebuilt from the object list.
+		/// </summary>
+		public static void FinishUpdate()
+		{
+			RibbonCommands.RefreshSelectedObjects(null);
+		}
+
+		/// <summary>
 		/// Stores the JSON under GetLocalKey() as a worksheet custom property. If the stored value
 		/// is identical, it returns early: the workbook's Saved flag is untouched and the menus are
 		/// not refreshed. If a different value exists and overwrite is false, it throws. With

@@ -9,12 +9,9 @@ using NetOffice.ExcelApi;
 using NetOffice.ExcelApi.Enums;
 using System.IO;
 using Newtonsoft.Json;
-using BELLERO.Client.CSVIO;
 using System.Security.Cryptography;
 using C = BELLERO.Client.Common.Configurator;
-using SE = BELLERO.Client.Common.ServiceConnectionEventHandler;
 using log4net.Repository.Hierarchy;
-using CwbInterop;
 using System.IO.Pipes;
 using System.Linq;
 using System.Security;
@@ -25,7 +22,7 @@ namespace BELLERO.Client
     [ComVisible(true)]
     [ProgId("BELLERO.Client.BELLEROTaskPane")]
     [Guid("C00A965C-F403-43B0-989F-800BBC607DF4")]
-    public class BELLEROTaskPane : UserControl
+    public partial class BELLEROTaskPane : UserControl
     {
         
         public static BELLEROTaskPane belleroTaskPane = null;
@@ -41,7 +38,7 @@ namespace BELLERO.Client
 
         public BELLEROTaskPane()
         {
-            Application.EnableVisualStyles();
+            System.Windows.Forms.Application.EnableVisualStyles();
             InitializeComponent();
 
             //Set up user control in an internal static class
@@ -523,9 +520,9 @@ namespace BELLERO.Client
                     // method returns before cleanSyncTreeView and the expansion steps.
                     if (listOfBELLEROObjects.Count == 0) {
                         belleroTaskPane.syncTreeView.Nodes.Clear();
-                        if (Addin.update_available != Update.Nothing) 
+                        if (Addin.update_available != (int)Update.Nothing) 
                         {
-                            Addin.update_available = Update.Nothing;
+                            Addin.update_available = (int)Update.Nothing;
                             Addin.InvalidateRibbon();
                         }
                         return; 
@@ -976,8 +973,7 @@ namespace BELLERO.Client
 
         public void updateRibbonHistory(){
             try {
-                // 0 means nothing pending, 1 an update and 2 an error; the value is cast straight
-                // to Update. For example, workbook icons update and tick give 1, and update and
+                // 0 means nothing pending, 1 an update and 2 an error, the values of Update. For example, workbook icons update and tick give 1, and update and
                 // error give 2. The ribbon is invalidated only when the value changes.
                 int status = 0;
                 foreach (TreeNode childNode in belleroTaskPane.syncTreeView.Nodes) {
@@ -990,8 +986,8 @@ namespace BELLERO.Client
                             status = 1;
                 }
 
-                if (Addin.update_available != (Update)status) {
-                    Addin.update_available = (Update)status;
+                if (Addin.update_available != status) {
+                    Addin.update_available = status;
                     Addin.InvalidateRibbon();
                 }
             }

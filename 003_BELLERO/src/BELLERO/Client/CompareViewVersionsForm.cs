@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using BELLERO.Client.Common;
-using BELLERO.Common;
 
 namespace BELLERO.Client
 {

@@ -1,7 +1,6 @@
 using NetOffice.ExcelApi;
 using NetOffice.ExcelApi.Tools;
 using NetOffice.ExcelApi.Enums;
-using StockSpace;
 using BELLERO.Client;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Timers;
 using BELLERO.Client.Common;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using AlleRaCommon;
 using NetOffice.OfficeApi;
 using NetOffice.OfficeApi.Enums;
 using log4net;

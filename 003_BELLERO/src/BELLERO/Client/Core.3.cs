@@ -2,7 +2,6 @@ using NetOffice;
 using System;
 using BELLERO;
 using System.Collections;
-using BELLERO.Engines;
 using NetOffice.OfficeApi;
 using NetOffice.ExcelApi;
 namespace BELLERO.Client

@@ -5,7 +5,6 @@ using NetOffice.OfficeApi.Enums;
 using SheetExport;
 using BELLERO.Client.Common;
 using BELLERO.Client.PageRenderer;
-using BELLERO.Client.URIHandler;
 using System;
 using System.Resources;
 
@@ -180,7 +179,7 @@ namespace BELLERO.Client {
                                                 case PartialType.FULL_SHEET:
                                                     if (ad.getPermission() == ViewPermissionType.UNKNOWN && ad.partialType == PartialType.FULL_SHEET) {
                                                         Logger.Info("CLICK!!!  " + ad.code);
-                                                        (ad.ws as Worksheet).Protect(Configurator.sheetPasscode, true, true);
+                                                        (ad.ws as Worksheet).Protect(Strings.PASSWORD, true, true);
                                                         User32.GetActiveWindow();
                                                         ad.setUnknown();
                                                         if (!User32.IsWindowFocused()) {
@@ -276,7 +275,7 @@ namespace BELLERO.Client {
                                         switch (ad.partialType) {
                                             case PartialType.FULL_SHEET:
                                                 if (ad.getPermission() == ViewPermissionType.UNKNOWN && ad.partialType == PartialType.FULL_SHEET) {
-                                                    ad.ws.Protect(Configurator.sheetPasscode, true, true);
+                                                    ad.ws.Protect(Strings.PASSWORD, true, true);
                                                     User32.GetActiveWindow();
                                                     ad.setUnknown();
                                                     if (!User32.IsWindowFocused()) {

@@ -35,7 +35,7 @@ namespace BELLERO.Client {
 				// The flag is set before the dialog opens, so the welcome form appears at most
 				// once per session, and never if the user opted out.
 				if (!welcomeFormShown) {
-					if (!Configurator.config.GetNotAskAgain(Config.TypeNotAskAgain.WELCOME)) {
+					if (!Configurator.config.GetNotAskAgain(Config.TypeNotAskAgain.Welcome)) {
 						welcomeFormShown = true;
 						WelcomeForm wf = new WelcomeForm();
 						wf.welcomeLabel.Text = Strings.WELCOME_LABEL;
@@ -66,7 +66,7 @@ namespace BELLERO.Client {
 				}
 				Logger.Info("Add events");
 				if (!welcomeFormShown) {
-					if (!Configurator.config.GetNotAskAgain(Config.TypeNotAskAgain.WELCOME)) {
+					if (!Configurator.config.GetNotAskAgain(Config.TypeNotAskAgain.Welcome)) {
 						welcomeFormShown = true;
 						WelcomeForm wf = new WelcomeForm();
 						wf.welcomeLabel.Text = Strings.WELCOME_LABEL;

@@ -6,7 +6,6 @@ using NetOffice.OfficeApi.Enums;
 using Newtonsoft.Json;
 using SheetExport;
 using BELLERO.Client.Common;
-using BELLERO.Client.Common.ObjectModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using BELLERO.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using BELLERO.Client.Common;
 using Newtonsoft.Json;
-using BELLERO.Client.Common.CommonUtil;
+using static BELLERO.Client.Common.CommonUtil;
 using FarPoint.Win.Spread;
 using NetOffice.ExcelApi;
 using NetOffice.ExcelApi.Enums;

@@ -101,7 +101,7 @@ namespace BELLERO.Client
 			{
 				return;
 			}
-			_Log.Info(StringResources.GetResourceString(32212) + Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message);
+			_Log.Info(StringResources.GetResourceString(32212) + NetOffice.Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message);
 		}
 
 		/// <summary>
@@ -115,7 +115,7 @@ namespace BELLERO.Client
 			{
 				return;
 			}
-			_Log.Info(StringResources.GetResourceString(32212) + Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message, e);
+			_Log.Info(StringResources.GetResourceString(32212) + NetOffice.Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message, e);
 		}
 
 		/// <summary>
@@ -128,7 +128,7 @@ namespace BELLERO.Client
 			{
 				return;
 			}
-			_Log.Error(StringResources.GetResourceString(32212) + Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message);
+			_Log.Error(StringResources.GetResourceString(32212) + NetOffice.Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message);
 		}
 
 		/// <summary>
@@ -142,7 +142,7 @@ namespace BELLERO.Client
 			{
 				return;
 			}
-			_Log.Error(StringResources.GetResourceString(32212) + Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message, e);
+			_Log.Error(StringResources.GetResourceString(32212) + NetOffice.Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message, e);
 		}
 
 		/// <summary>
@@ -155,7 +155,7 @@ namespace BELLERO.Client
 			{
 				return;
 			}
-			_Log.Debug(StringResources.GetResourceString(32212) + Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message);
+			_Log.Debug(StringResources.GetResourceString(32212) + NetOffice.Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message);
 		}
 
 		/// <summary>
@@ -169,7 +169,7 @@ namespace BELLERO.Client
 			{
 				return;
 			}
-			_Log.Debug(StringResources.GetResourceString(32212) + Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message, e);
+			_Log.Debug(StringResources.GetResourceString(32212) + NetOffice.Core.Default.ProxyCount + StringResources.GetResourceString(32217) + message, e);
 		}
 		/// <summary>
 		/// Log an Warning message
@@ -181,7 +181,7 @@ namespace BELLERO.Client
 			{
 				return;
 			}
-			_Log.Warn(StringResources.GetResourceString(32212) + Core.Default.ProxyCount + StringResources.GetResourceString(9295) + message);
+			_Log.Warn(StringResources.GetResourceString(32212) + NetOffice.Core.Default.ProxyCount + StringResources.GetResourceString(9295) + message);
 		}
 
 		/// <summary>
@@ -195,7 +195,7 @@ namespace BELLERO.Client
 			{
 				return;
 			}
-			_Log.Warn(StringResources.GetResourceString(4920) + Core.Default.ProxyCount + StringResources.GetResourceString(9295) + message, e);
+			_Log.Warn(StringResources.GetResourceString(4920) + NetOffice.Core.Default.ProxyCount + StringResources.GetResourceString(9295) + message, e);
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using System.IO.Compression;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using SpreadSheetSpace.Common;
 using Newtonsoft.Json;
 
 namespace BELLERO.Client

@@ -22,6 +22,12 @@ namespace BELLERO.Client
         [JsonIgnore]
         public NetOffice.ExcelApi.Worksheet ws;
 
+        /// <summary>
+        /// The table's code in the context menu is its local id.
+        /// </summary>
+        [JsonIgnore]
+        public string code { get { return localId; } }
+
         public StockMetadata(string localId, Ticker ticker, long start_time, long last_time, int first_row, int first_column, NetOffice.ExcelApi.Worksheet ws)
         {
             this.localId = localId;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using SpreadSheetSpace.Common;
 using Newtonsoft.Json;
 using NetOffice.ExcelApi;
 
