@@ -83,8 +83,12 @@ namespace BELLERO.Notify
                 icon = state ? Resource.base20 : Resource.yellow20;
             else
                 icon = state ? Resource.base16 : Resource.yellow16;
+            // Hidden while it changes: Mono's X11 tray undocks a shown icon whose image changes.
+            bool visible = notifyIcon.Visible;
+            notifyIcon.Visible = false;
             notifyIcon.Icon = icon;
             notifyIcon.Text = state ? Strings.NOTIFY_TOOLTIP_CONNECTED : Strings.NOTIFY_TOOLTIP_NOT_CONNECTED;
+            notifyIcon.Visible = visible;
         }
 
         public bool IsConnected

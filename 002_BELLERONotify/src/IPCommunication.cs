@@ -579,8 +579,9 @@ namespace BELLERO.Notify
                 {
                     // A short-lived client connection releases WaitForConnection if the send
                     // thread is parked there. The 100 ms timeout and swallowed error cover the
-                    // case where it was not waiting.
-                    NamedPipeClientStream npipeClientSend = new NamedPipeClientStream("localhost", pipeNotify, PipeDirection.In);
+                    // case where it was not waiting. "." is the local machine on Windows, and the only
+                    // server name Mono accepts elsewhere.
+                    NamedPipeClientStream npipeClientSend = new NamedPipeClientStream(".", pipeNotify, PipeDirection.In);
                     try { npipeClientSend.Connect(100); }
                     catch { };
                     npipeClientSend.Close();
@@ -598,7 +599,7 @@ namespace BELLERO.Notify
                 {
                     // Same unblocking trick for the request pipe. The receive loop sees interrupt
                     // right after the connection and breaks.
-                    NamedPipeClientStream npipeClientReceive = new NamedPipeClientStream("localhost", pipeClient, PipeDirection.InOut);
+                    NamedPipeClientStream npipeClientReceive = new NamedPipeClientStream(".", pipeClient, PipeDirection.InOut);
                     try { npipeClientReceive.Connect(100); }
                     catch { };
                     npipeClientReceive.Close();

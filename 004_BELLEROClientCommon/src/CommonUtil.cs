@@ -490,7 +490,7 @@ namespace BELLERO.Client.Common
 
         // Names the add-in's sync engine and self-tests (003 SheetExport) use. The five kinds that
         // BuildPutData serializes (CELL_RANGE, FULL_TABLE, EXTRA_TABLE, FULL_CHART, IMAGE) are the
-        // kinds the engine pushes.
+        // kinds the engine pushes; a shared worksheet part is an ORIGINAL.
         ORIGINAL = 100,
         VIEW = 101,
         COEDIT_VIEW = 102,
@@ -512,7 +512,7 @@ namespace BELLERO.Client.Common
         PIVOT_TABLE = 118,
         EMBEDDED_CHART_OBJECT = 119,
         WORKBOOK = 120,
-        WORKSHEET = 121,
+        WORKSHEET = ORIGINAL,
         MERGE = 122,
         MERGE_S = 123,
         MASK = 124,

@@ -56,6 +56,11 @@ namespace BELLERO.Client.Common
         /// Orchestrator path where the user's public key is uploaded; not stored in the config file.
         /// </summary>
         public string userKeyWebService { get; set; } = "/user/key";
+        /// <summary>
+        /// Server the add-in's self-tests check against; not stored in the config file, and empty
+        /// means none.
+        /// </summary>
+        public string remote_server { get; set; } = "";
 
         /// <summary>
         /// Value of authenticationType when the server uses PIN authentication.

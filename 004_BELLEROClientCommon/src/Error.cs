@@ -11,6 +11,16 @@ namespace BELLERO.Client.Common
     {
         public static bool eventMask = false;
 
+        /// <summary>
+        /// Start of a serialized ErrorMessage, the form every error reply over the pipes takes.
+        /// </summary>
+        public const string ERROR_RESPONSE = "{\"BELLERO_ERROR\":";
+
+        // Failure kinds the add-in's self-tests record in their report.
+        public const string FAILED_TEST = "FAILED_TEST";
+        public const string FAILED_TEST_EXCEPTION = "FAILED_TEST_EXCEPTION";
+        public const string FAILED_TEST_ASSERT = "FAILED_TEST_ASSERT";
+
 
         public static string NewlineEscape(string s)
         {

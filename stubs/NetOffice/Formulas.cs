@@ -57,14 +57,38 @@ namespace NetOffice.ExcelApi
             return formula;
         }
 
-        static string ShiftCell(string cell, int dr, int dc)
+        /// <summary>Rewrites the references to targetSheet (formulaSheet when unqualified) through map,
+        /// keeping their $ marks; a reference map drops becomes #REF!.</summary>
+        public static string Adjust(string formula, string formulaSheet, string targetSheet, Func<Area, Area?> map)
+        {
+            var ms = RefMatches(formula).ToList();
+            for (int k = ms.Count - 1; k >= 0; k--)
+            {
+                Match m = ms[k];
+                string sheet;
+                Addr.SplitSheet(m.Value, out sheet);
+                if (!string.Equals(sheet ?? formulaSheet, targetSheet, StringComparison.OrdinalIgnoreCase)) continue;
+                var ga = m.Groups["a"]; var gb = m.Groups["b"];
+                var area = Addr.ParseArea(ga.Value + (gb.Success ? ":" + gb.Value : ""));
+                if (!area.HasValue) continue;
+                var moved = map(area.Value);
+                string text = moved == null ? "#REF!" : ShiftCell(ga.Value, moved.Value.R1 - area.Value.R1, moved.Value.C1 - area.Value.C1, true)
+                    + (gb.Success ? ":" + ShiftCell(gb.Value, moved.Value.R2 - area.Value.R2, moved.Value.C2 - area.Value.C2, true) : "");
+                int start = moved == null && m.Value.Contains("!") ? m.Index : ga.Index;
+                int end = (gb.Success ? gb.Index + gb.Length : ga.Index + ga.Length);
+                formula = formula.Substring(0, start) + text + formula.Substring(end);
+            }
+            return formula;
+        }
+
+        static string ShiftCell(string cell, int dr, int dc, bool evenAbsolute = false)
         {
             var m = Regex.Match(cell, @"^(\$?)([A-Za-z]+)(\$?)(\d+)$");
             int col = 0;
             foreach (char ch in m.Groups[2].Value.ToUpperInvariant()) col = col * 26 + ch - 'A' + 1;
             int row = int.Parse(m.Groups[4].Value);
-            if (m.Groups[1].Value == "") col += dc;
-            if (m.Groups[3].Value == "") row += dr;
+            if (evenAbsolute || m.Groups[1].Value == "") col += dc;
+            if (evenAbsolute || m.Groups[3].Value == "") row += dr;
             if (col < 1 || row < 1) return "#REF!";
             return m.Groups[1].Value + Addr.Col(col) + m.Groups[3].Value + row;
         }

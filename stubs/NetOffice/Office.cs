@@ -225,9 +225,9 @@ namespace NetOffice.OfficeApi
     /// <summary>The ribbon control a callback is called for.</summary>
     public class IRibbonControl : COMObject
     {
-        public IRibbonControl(string id, object tag = null) { Id = id; Tag = tag; }
+        public IRibbonControl(string id, string tag = null) { Id = id; Tag = tag; }
         public string Id { get; private set; }
-        public object Tag { get; private set; }
+        public string Tag { get; private set; }
     }
 
     /// <summary>The loaded ribbon; Invalidate asks the host to query every callback again.</summary>

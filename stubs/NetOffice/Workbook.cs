@@ -140,12 +140,7 @@ namespace NetOffice.ExcelApi
         internal void ShiftNames(Worksheet ws, Func<Area, Area?> shift)
         {
             foreach (var n in names)
-            {
-                Range r = n.RefersTo is string ? Formulas.ResolveRange((string)n.RefersTo, ws) : null;
-                if (r == null || r.sheet != ws || r.areas.Count != 1 || !((string)n.RefersTo).Contains("!")) continue;
-                var a = shift(r.First);
-                n.refersTo = a == null ? "=#REF!" : "=" + Addr.SheetPrefix(ws.Name) + Addr.Format(a.Value, true, true, false);
-            }
+                if (n.refersTo != null) n.refersTo = Formulas.Adjust(n.refersTo, null, ws.name, shift);
         }
 
         internal void RenameSheetInFormulas(string oldName, string newName)
@@ -239,6 +234,7 @@ namespace NetOffice.ExcelApi
             {
                 wb = new Workbook { app = app };
                 wb.sheets.Add(wb.NewWorksheet("Sheet1"));
+                wb.activeSheet = wb.sheets[0];
             }
             wb.name = "Book" + (++app.state.bookCounter);
             wb.saved = true;

@@ -124,6 +124,9 @@ namespace NetOffice.ExcelApi
             }
             merges = merges.Select(shift).Where(x => x.HasValue).Select(x => x.Value).ToList();
             workbook.ShiftNames(Self, shift);
+            foreach (Worksheet ws in workbook.sheets.OfType<Worksheet>())
+                foreach (var c in ws.cells.Values)
+                    if (c.Formula != null) c.Formula = Formulas.Adjust(c.Formula, ws.name, name, shift);
             Recalculate();
             Touch();
             Application.state.ContentChanged(Self, before);

@@ -922,7 +922,7 @@ namespace SheetExport
                             // other objects get the pulled text as is.
                             if ((obj.type == ObjType.IMAGE) || ((obj.type == ObjType.CHART) || (((obj.type == ObjType.RANGE) && obj.exportFormula) || ((obj.type == ObjType.RANGE) && (obj.getPermission() == ViewPermissionType.FORMULAS)))))
                             {
-                                firstValue[1, 1] = FormulaReferenceShifter.ShiftFormula((string)firstValue[1, 1], obj.firstCol - 1, obj.firstRow - 1, range.Address, (obj.ws as NetOffice.ExcelApi._Worksheet).Name);
+                                firstValue[1, 1] = FormulaReferenceShifter.ShiftFormula((string)firstValue[1, 1], obj.firstCol - 1, obj.firstRow - 1, (obj.ws as NetOffice.ExcelApi._Worksheet).Name, range.Address);
                             }
                             range.Formula = firstValue;
                             if (range != null)

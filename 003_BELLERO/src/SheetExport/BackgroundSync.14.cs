@@ -282,7 +282,7 @@ namespace SheetExport
                 }
                 else
                 {
-                    object result = Core.Dispatch(refreshHandler, belleroObj, new object[] { names, structures, extended });
+                    object result = Core.Dispatch(refreshHandler, belleroObj, new object[] { names, structures, extended, fullSync });
                 }
             }
             catch (Exception ex)

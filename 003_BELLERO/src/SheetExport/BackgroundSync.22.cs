@@ -226,7 +226,7 @@ namespace SheetExport
                 Logger.Error("[WriteStockQuotes] no reply for " + ticker.isin);
                 return false;
             }
-            if (reply.StartsWith(StringResources.GetResourceString(11327)))
+            if (reply.StartsWith(Error.ERROR_RESPONSE))
             {
                 Error.DeserializeException(reply);
             }

@@ -55,7 +55,7 @@ namespace SheetExport
 				// The end cell is inclusive: row 1 with 5 rows spans rows 1 to 5.
 				NetOffice.ExcelApi.Range r = ws.Range(ws.Cells[range.row, range.col], ws.Cells[range.row + range.rows - 1, range.col + range.cols - 1]);
 				
-				object[,] v= r.Value2;
+				object[,] v= (object[,])r.Value2;
 				// Releases the COM proxy for the range once its values have been copied out.
 				r.Dispose();
 				return v;
@@ -169,7 +169,7 @@ namespace SheetExport
 			object obj =  selectRange.Select();
 			
 			// Takes the first entry of a first page of up to 10 objects as the sheet to link.
-			BELLERO.Client.BELLEROObj bellero_BIG_SHEET_list = API.GetObjectList(new BrowseRequest("", 0, 10)).belleroObjList[0];
+			BELLERO.Client.BELLEROObj bellero_BIG_SHEET_list = API.GetObjectList(new BrowseRequest("", 0, 10, null)).belleroObjList[0];
 
 			bellero_BIG_SHEET_list.firstRow = selectRange.Row;
 			bellero_BIG_SHEET_list.firstCol = selectRange.Column;

@@ -39,7 +39,7 @@ namespace SheetExport
             // login request.
             String clientLoginRawResult = JsonConvert.SerializeObject(new ClientLogin(
                 StringResources.GetResourceString(64184), "", 80, true, false, false, "", false, Configurator.config.user_name, 
-                CommonUtil.DecryptString(Configurator.config.password), "", decimal.Zero, "", "", new Culture(), false));
+                CommonUtil.DecryptString(Configurator.config.password), "", decimal.Zero, "", "", new Culture(null), false));
             String rawResult = PipeBridge.SendRequest(BELLEROGetType.CLIENT_LOGIN, clientLoginRawResult);
             if (rawResult.StartsWith(StringResources.GetResourceString(11327)))
             {
@@ -151,7 +151,7 @@ namespace SheetExport
                 Configurator.config.id = tempAccountId;
                 clientLoginRawResult = JsonConvert.SerializeObject(new ClientLogin(
                     StringResources.GetResourceString(64184), "", 80, true, false, false, "", false, Configurator.config.user_name,
-                    CommonUtil.DecryptString(Configurator.config.password), "", decimal.Zero, "", "", new Culture(), false));
+                    CommonUtil.DecryptString(Configurator.config.password), "", decimal.Zero, "", "", new Culture(null), false));
                 rawResult = PipeBridge.SendRequest(BELLEROGetType.CLIENT_LOGIN, clientLoginRawResult);
                 if (rawResult.StartsWith(StringResources.GetResourceString(11327)))
                 {
@@ -173,7 +173,7 @@ namespace SheetExport
             Configurator.config.id = tempAccountId;
             clientLoginRawResult = JsonConvert.SerializeObject(new ClientLogin(
                 StringResources.GetResourceString(64184), "", 80, true, false, false, "", false, Configurator.config.user_name,
-                CommonUtil.DecryptString(Configurator.config.password), "", decimal.Zero, "", "", new Culture(), false));
+                CommonUtil.DecryptString(Configurator.config.password), "", decimal.Zero, "", "", new Culture(null), false));
             rawResult = PipeBridge.SendRequest(BELLEROGetType.CLIENT_LOGIN, clientLoginRawResult);
             if (rawResult.StartsWith(StringResources.GetResourceString(11327)))
             {

@@ -364,7 +364,7 @@ namespace BELLERO.Client {
 						// FullName equal to Name means the workbook has no path yet, so a file
 						// name must be chosen.
 						if (((ExcelApi._Workbook)wb).FullName == ((ExcelApi._Workbook)wb).Name) {
-							SaveFileDialog sfd = new SaveFileDialog ();
+							System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog ();
 							sfd.Filter = Strings.EXCEL_SAVE_STRING;
 							sfd.Title = "Save the Spreadsheetspace creation";
 							DialogResult res = sfd.ShowDialog ();

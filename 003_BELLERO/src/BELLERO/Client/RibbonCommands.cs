@@ -242,6 +242,7 @@ namespace SheetExport
             catch (Exception ex)
             {
                 Logger.Error("Ribbon action " + id, ex);
+                Console.WriteLine("DEBUGX " + ex);
                 Error.HandleException(ex);
             }
         }
@@ -417,7 +418,7 @@ namespace SheetExport
             int ret = 0;
             WithProgress(progressMessage, delegate
             {
-                ret = BackgroundSync.PublishView(type, user, recipients, description, range, range, isAutomatic, false, out created, chartObj, chartSheet, ViewState.PRIVATE, null);
+                ret = BackgroundSync.PublishView(type, user, recipients, description, range, range, false, isAutomatic, out created, chartObj, chartSheet, ViewState.PRIVATE, null);
             });
             if (ret == 0 && created != null)
             {
