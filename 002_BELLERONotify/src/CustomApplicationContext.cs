@@ -118,6 +118,18 @@ namespace BELLERO.Notify
             log.Info("Sbc status " + state);
             OnUiThread(() => SetStatusIcon(state));
             IPCommunication.AddNotificationMessage(BELLEROResponseType.SbcResponse, new SbcMessage(state));
+            if (state && Configurator.isAuthenticated())
+            {
+                // Catches up on the events the server recorded while this client was away.
+                try
+                {
+                    Util.searchNewView(FileUtil.ReadNotifyFile());
+                }
+                catch (Exception e)
+                {
+                    log.Error("searchNewView failed", e);
+                }
+            }
         }
 
         /// <summary>
@@ -150,6 +162,15 @@ namespace BELLERO.Notify
                     kind = "";
                     break;
                 case NotificationType.DELETE_METADATA:
+                    // The local copies of views the server no longer has go too.
+                    try
+                    {
+                        Util.purgeUnknownViews(message);
+                    }
+                    catch (Exception e)
+                    {
+                        log.Error("purgeUnknownViews failed", e);
+                    }
                     IPCommunication.AddNotificationMessage(BELLEROResponseType.DeleteMetadataResponse, message);
                     kind = "DELETE_";
                     break;
@@ -309,6 +330,7 @@ namespace BELLERO.Notify
 
         private static void ShowNotification(string title, string text, string extra, string historyEntry)
         {
+            log.Info("Notification: " + title + ": " + text);
             CustomApplicationContext tray = current;
             if (tray == null)
                 return;

@@ -374,6 +374,15 @@ namespace BELLERO.Notify
         }
 
         /// <summary>
+        /// The server timestamp up to which notifications have been seen, 0 when none is recorded.
+        /// </summary>
+        public static long ReadNotifyFile()
+        {
+            string path = Path.Combine(file_path, Configurator.config.id, notifyFile);
+            return File.Exists(path) ? Convert.ToInt64(File.ReadAllText(path).Trim()) : 0;
+        }
+
+        /// <summary>
         /// Records the server timestamp up to which notifications have been seen.
         /// </summary>
         public static void WriteNotifyFile(long ts)

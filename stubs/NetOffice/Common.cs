@@ -4,14 +4,13 @@ using System;
 
 namespace NetOffice
 {
-    /// <summary>Base of every object of the stand-in object model. Dispose releases nothing: the
-    /// objects are the model itself, so callers may keep using a parent after disposing a child.</summary>
+    /// <summary>Base of every object of the stand-in object model. The objects are the model itself:
+    /// Dispose only counts the wrapper as released, and callers may keep using what they disposed.</summary>
     public class COMObject : IDisposable
     {
         bool disposed;
         public COMObject() { NetOffice.Core.Default.Opened(); }
 
-        /// <summary>Releases the wrapper (counted once in Core.ProxyCount); the object stays usable.</summary>
         public virtual void Dispose()
         {
             if (disposed) return;
@@ -41,7 +40,7 @@ namespace NetOffice.OfficeApi.Tools.Utils { internal static class Imported { } }
 
 namespace stdole
 {
-    /// <summary>Stand-in for the OLE picture interface; a picture made from an image.</summary>
+    /// <summary>Stand-in for the OLE picture interfaces (types only; pictures are made by WinForms' AxHost).</summary>
     public interface IPictureDisp { }
     public interface Picture : IPictureDisp { }
 }

@@ -217,9 +217,20 @@ namespace NetOffice.ExcelApi
                     int cols = a.Cols;
                     return new Range(sheet, new Area(a.R1 + (i - 1) / cols, a.C1 + (i - 1) % cols, a.R1 + (i - 1) / cols, a.C1 + (i - 1) % cols));
                 }
-                int r = a.R1 + i - 1, c = a.C1 + Convert.ToInt32(ColumnIndex) - 1;
+                int r = a.R1 + i - 1, c = a.C1 + ColumnNumber(ColumnIndex) - 1;
                 return new Range(sheet, new Area(r, c, r, c));
             }
+        }
+
+        // A column index is a number or column letters ("B").
+        static int ColumnNumber(object index)
+        {
+            var s = index as string;
+            int n;
+            if (s == null || int.TryParse(s, out n)) return Convert.ToInt32(index);
+            var a = Addr.ParseArea(s.ToUpperInvariant() + ":" + s.ToUpperInvariant());
+            if (!a.HasValue) throw new COMException("Bad column " + s);
+            return a.Value.C1;
         }
 
         internal IEnumerable<KeyValuePair<int, int>> CellPositions()
@@ -371,6 +382,14 @@ namespace NetOffice.ExcelApi
             int dr = Row - s.R1, dc = Column - s.C1;
             var dest = new Area(s.R1 + dr, s.C1 + dc, s.R2 + dr, s.C2 + dc);
             var before = sheet.Snapshot(new[] { dest });
+            Dictionary<long, Cell> srcBefore = move ? src.sheet.Snapshot(new[] { s }) : null;
+            lock (Worksheet.Sync) PasteLocked(src, s, how, move, dr, dc);
+            if (move && (src.sheet != sheet || !dest.Intersect(s).HasValue)) src.sheet.Changed(new Range(src.sheet, s), srcBefore);
+            sheet.Changed(new Range(sheet, dest), before);
+        }
+
+        void PasteLocked(Range src, Area s, XlPasteType how, bool move, int dr, int dc)
+        {
             var copied = new Dictionary<long, Cell>();
             for (int r = s.R1; r <= s.R2; r++)
                 for (int c = s.C1; c <= s.C2; c++)
@@ -380,9 +399,7 @@ namespace NetOffice.ExcelApi
                 }
             if (move)
             {
-                var srcBefore = src.sheet.Snapshot(new[] { s });
                 foreach (var p in src.CellPositions().ToList()) src.sheet.Put(p.Key, p.Value, null);
-                if (src.sheet != sheet || !dest.Intersect(s).HasValue) src.sheet.Changed(new Range(src.sheet, s), srcBefore);
                 App.state.ClearClipboard();
             }
             for (int r = s.R1; r <= s.R2; r++)
@@ -402,8 +419,6 @@ namespace NetOffice.ExcelApi
                     }
                     sheet.Put(r + dr, c + dc, x);
                 }
-            sheet.Recalculate();
-            sheet.Changed(new Range(sheet, dest), before);
         }
 
         public object Insert(object Shift = null, object CopyOrigin = null)
@@ -501,8 +516,9 @@ namespace NetOffice.ExcelApi
         internal List<Range> DirectDependents()
         {
             var res = new List<Range>();
+            lock (Worksheet.Sync)
             foreach (Worksheet ws in sheet.workbook.sheets.OfType<Worksheet>())
-                foreach (var kv in ws.cells.OrderBy(k => k.Key))
+                foreach (var kv in ws.cells.OrderBy(k => k.Key).ToList())
                 {
                     if (kv.Value.Formula == null) continue;
                     int r = (int)(kv.Key >> 16), c = (int)(kv.Key & 0xFFFF);

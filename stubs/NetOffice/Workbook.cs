@@ -103,9 +103,10 @@ namespace NetOffice.ExcelApi
         {
             Func<string, bool> taken = n => sheets.Any(s => string.Equals(_Worksheet.SheetName(s), n, StringComparison.OrdinalIgnoreCase));
             if (!taken(wanted)) return wanted;
-            if (wanted.StartsWith("Sheet") && int.TryParse(wanted.Substring(5), out int _))
+            string stem = wanted.TrimEnd("0123456789".ToCharArray());
+            if (stem != wanted && (stem == "Sheet" || stem == "Chart"))
             {
-                for (int i = 1; ; i++) if (!taken("Sheet" + i)) return "Sheet" + i;
+                for (int i = 1; ; i++) if (!taken(stem + i)) return stem + i;
             }
             for (int i = 2; ; i++) if (!taken(wanted + " (" + i + ")")) return wanted + " (" + i + ")";
         }
@@ -388,12 +389,18 @@ namespace NetOffice.ExcelApi
 
         public static void Write(Workbook wb, string file)
         {
-            var doc = new XElement("workbook",
+            XElement doc;
+            lock (Worksheet.Sync) doc = Document(wb);
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            doc.Save(file);
+        }
+
+        static XElement Document(Workbook wb)
+        {
+            return new XElement("workbook",
                 wb.docProps.Select(p => Value("docprop", p.Value)?.AddName(p.Key)),
                 wb.names.Select(n => new XElement("name", Attr("name", n.shortName), Attr("scope", n.scope?.Name), Attr("refersTo", n.refersTo), Attr("hidden", n.Visible ? null : "1"))),
                 wb.sheets.Select(s => s is Worksheet ? SheetXml((Worksheet)s) : ChartXml((Chart)s, "chartsheet")));
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
-            doc.Save(file);
         }
 
         static XElement SheetXml(Worksheet ws)
@@ -459,9 +466,8 @@ namespace NetOffice.ExcelApi
                     foreach (var t in e.Elements("table"))
                     {
                         var lo = new ListObject(ws, Addr.ParseArea((string)t.Attribute("ref")).Value, (string)t.Attribute("name"));
-                        lo.ShowHeaders = (bool)t.Attribute("headers");
-                        lo.area = Addr.ParseArea((string)t.Attribute("ref")).Value;
-                        if ((bool)t.Attribute("totals")) { lo.ShowTotals = true; lo.area = Addr.ParseArea((string)t.Attribute("ref")).Value; }
+                        lo.showHeaders = (bool)t.Attribute("headers");
+                        lo.showTotals = (bool)t.Attribute("totals");
                         lo.TableStyle = (string)t.Attribute("style");
                         foreach (var k in t.Elements("sort")) lo.sortKeys.Add(new KeyValuePair<int, bool>((int)k.Attribute("col"), (bool)k.Attribute("asc")));
                         ws.listObjects.Items.Add(lo);

@@ -37,9 +37,12 @@ namespace NetOffice.ExcelApi
         Worksheet Self { get { return (Worksheet)this; } }
 
         internal static long Key(int r, int c) { return ((long)r << 16) | (uint)c; }
-        internal Cell Get(int r, int c) { Cell x; cells.TryGetValue(Key(r, c), out x); return x; }
-        internal Cell Ensure(int r, int c) { Cell x = Get(r, c); if (x == null) cells[Key(r, c)] = x = new Cell(); return x; }
-        internal void Put(int r, int c, Cell x) { if (x == null) cells.Remove(Key(r, c)); else cells[Key(r, c)] = x; }
+        // The add-in reaches Excel from more than one thread; cell data is used under this lock.
+        internal static readonly object Sync = new object();
+
+        internal Cell Get(int r, int c) { Cell x; lock (Sync) cells.TryGetValue(Key(r, c), out x); return x; }
+        internal Cell Ensure(int r, int c) { lock (Sync) { Cell x = Get(r, c); if (x == null) cells[Key(r, c)] = x = new Cell(); return x; } }
+        internal void Put(int r, int c, Cell x) { lock (Sync) { if (x == null) cells.Remove(Key(r, c)); else cells[Key(r, c)] = x; } }
         internal void Touch() { workbook.saved = false; }
 
         internal object ValueOf(int r, int c) { Cell x = Get(r, c); return x == null ? null : x.Value; }
@@ -47,6 +50,11 @@ namespace NetOffice.ExcelApi
         /// <summary>Stores what a caller writes to Value2/Formula: "=..." is a formula, numeric text
         /// becomes a number (unless the cell is formatted as text), other values stay as given.</summary>
         internal void SetCell(int r, int c, object v)
+        {
+            lock (Sync) SetCellLocked(r, c, v);
+        }
+
+        void SetCellLocked(int r, int c, object v)
         {
             Cell x = Get(r, c);
             if (v is DateTime) v = ((DateTime)v).ToOADate();
@@ -66,6 +74,7 @@ namespace NetOffice.ExcelApi
         /// <summary>Evaluates every formula cell of the workbook again.</summary>
         internal void Recalculate()
         {
+            lock (Sync)
             foreach (Worksheet ws in workbook.sheets.OfType<Worksheet>())
                 foreach (var kv in ws.cells.Where(k => k.Value.Formula != null).ToList())
                 {
@@ -77,7 +86,7 @@ namespace NetOffice.ExcelApi
 
         internal Dictionary<long, Cell> Snapshot(IEnumerable<Area> areas)
         {
-            return Application.state.RecordingUndo ? cells.ToDictionary(k => k.Key, k => k.Value.Clone()) : null;
+            lock (Sync) return Application.state.RecordingUndo ? cells.ToDictionary(k => k.Key, k => k.Value.Clone()) : null;
         }
 
         /// <summary>After a content change: recalculation, unsaved state, undo record and SheetChange.</summary>
@@ -100,6 +109,15 @@ namespace NetOffice.ExcelApi
         internal void ShiftCells(Area a, bool vertical, bool insert)
         {
             var before = Snapshot(new[] { a });
+            lock (Sync) ShiftLocked(a, vertical, insert);
+            Recalculate();
+            Touch();
+            Application.state.ContentChanged(Self, before);
+            Application.state.RaiseSheetChange(Self, new Range(Self, a));
+        }
+
+        void ShiftLocked(Area a, bool vertical, bool insert)
+        {
             int n = vertical ? a.Rows : a.Cols;
             var moved = new Dictionary<long, Cell>();
             foreach (var kv in cells)
@@ -127,10 +145,6 @@ namespace NetOffice.ExcelApi
             foreach (Worksheet ws in workbook.sheets.OfType<Worksheet>())
                 foreach (var c in ws.cells.Values)
                     if (c.Formula != null) c.Formula = Formulas.Adjust(c.Formula, ws.name, name, shift);
-            Recalculate();
-            Touch();
-            Application.state.ContentChanged(Self, before);
-            Application.state.RaiseSheetChange(Self, new Range(Self, a));
         }
 
         static int Move(int p, int lo, int hi, int n, bool insert)
@@ -210,6 +224,7 @@ namespace NetOffice.ExcelApi
             {
                 if (cells.Count == 0) return new Range(Self, new Area(1, 1, 1, 1));
                 int r1 = int.MaxValue, c1 = int.MaxValue, r2 = 0, c2 = 0;
+                lock (Sync)
                 foreach (long k in cells.Keys)
                 {
                     int r = (int)(k >> 16), c = (int)(k & 0xFFFF);
@@ -302,7 +317,7 @@ namespace NetOffice.ExcelApi
             int at = target == null ? wb.sheets.Count : wb.sheets.IndexOf(target) + (Before != null ? 0 : 1);
             if (target == null) wb.sheets.Clear();
             wb.sheets.Insert(Math.Min(at, wb.sheets.Count), copy);
-            foreach (var t in listObjects.Items) copy.listObjects.Items.Add(new ListObject(copy, t.area, wb.UniqueTableName(t.Name)) { ShowHeaders = t.ShowHeaders, ShowTotals = t.ShowTotals, TableStyle = t.TableStyle });
+            foreach (var t in listObjects.Items) copy.listObjects.Items.Add(new ListObject(copy, t.area, wb.UniqueTableName(t.Name)) { showHeaders = t.showHeaders, showTotals = t.showTotals, TableStyle = t.TableStyle });
             wb.saved = false;
             copy.Activate();
         }
@@ -402,7 +417,7 @@ namespace NetOffice.ExcelApi
         string name;
         AutoFilter autoFilter;
         internal readonly List<KeyValuePair<int, bool>> sortKeys = new List<KeyValuePair<int, bool>>();
-        internal ListObject(Worksheet ws, Area a, string n) { sheet = ws; area = a; name = n; ShowHeaders = true; ShowAutoFilter = true; ShowAutoFilterDropDown = true; ShowTableStyleRowStripes = true; TableStyle = new TableStyle("TableStyleMedium2"); }
+        internal ListObject(Worksheet ws, Area a, string n) { sheet = ws; area = a; name = n; ShowAutoFilter = true; ShowAutoFilterDropDown = true; ShowTableStyleRowStripes = true; TableStyle = new TableStyle("TableStyleMedium2"); }
 
         public string Name
         {
@@ -427,15 +442,43 @@ namespace NetOffice.ExcelApi
         public bool ShowTableStyleLastColumn { get; set; }
         public bool ShowTableStyleRowStripes { get; set; }
 
-        bool showHeaders;
+        internal bool showHeaders = true;
+        string[] headerNames;
+
+        /// <summary>Hiding the header row takes it out of the table (its cells are emptied); showing it
+        /// puts the names back in the row above, inserting a row there when that row is not empty.</summary>
         public bool ShowHeaders
         {
             get { return showHeaders; }
-            set { showHeaders = value; ShowAutoFilter = value; }
+            set
+            {
+                if (value == showHeaders) return;
+                if (!value)
+                {
+                    headerNames = Enumerable.Range(area.C1, area.Cols).Select(c => Addr.Text(sheet.ValueOf(area.R1, c))).ToArray();
+                    for (int c = area.C1; c <= area.C2; c++) sheet.Put(area.R1, c, null);
+                    area = new Area(area.R1 + 1, area.C1, area.R2, area.C2);
+                }
+                else
+                {
+                    bool free = area.R1 > 1 && Enumerable.Range(area.C1, area.Cols).All(c => sheet.Get(area.R1 - 1, c) == null);
+                    if (!free) sheet.ShiftCells(new Area(area.R1, area.C1, area.R1, area.C2), true, true);
+                    area = new Area(area.R1 - 1, area.C1, area.R2, area.C2);
+                    for (int c = area.C1; c <= area.C2; c++)
+                    {
+                        int i = c - area.C1;
+                        sheet.SetCell(area.R1, c, headerNames != null && i < headerNames.Length && headerNames[i] != "" ? headerNames[i] : "Column" + (i + 1));
+                    }
+                }
+                showHeaders = value;
+                ShowAutoFilter = value;
+                sheet.Touch();
+            }
         }
 
-        bool showTotals;
-        /// <summary>Adds or removes the totals row below the data.</summary>
+        internal bool showTotals;
+        /// <summary>Adds the totals row below the data (inserting a row when the one below is not
+        /// empty) or removes it.</summary>
         public bool ShowTotals
         {
             get { return showTotals; }
@@ -443,7 +486,12 @@ namespace NetOffice.ExcelApi
             {
                 if (value == showTotals) return;
                 showTotals = value;
-                if (value) area = new Area(area.R1, area.C1, area.R2 + 1, area.C2);
+                if (value)
+                {
+                    bool free = area.R2 < Addr.MaxRow && Enumerable.Range(area.C1, area.Cols).All(c => sheet.Get(area.R2 + 1, c) == null);
+                    if (!free) sheet.ShiftCells(new Area(area.R2 + 1, area.C1, area.R2 + 1, area.C2), true, true);
+                    area = new Area(area.R1, area.C1, area.R2 + 1, area.C2);
+                }
                 else
                 {
                     for (int c = area.C1; c <= area.C2; c++) sheet.Put(area.R2, c, null);

@@ -7,7 +7,9 @@ using Xunit;
 
 namespace BELLERO.Tests
 {
-    /// <summary>The add-in connector (001) through its Program.Main.</summary>
+    /// <summary>The add-in connector (001) through its Program.Main. In the tray program's
+    /// collection: shutdown_notify ends every process of those names, the tray tests' upgrader too.</summary>
+    [Collection("Notify")]
     public class AddinConnectorTests
     {
         static int RunMain(string[] args, out string stdout, out string stderr)

@@ -12,13 +12,30 @@ using System.Windows.Forms;
 using BELLERO.Client.Common;
 using Newtonsoft.Json;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+[assembly: TestFramework("BELLERO.Tests.CommonTestFramework", "BELLERO.Tests")]
 
 namespace BELLERO.Tests
 {
     /// <summary>
-    /// Points ApplicationData (XDG_CONFIG_HOME under Mono) at a temp folder before 004 computes its
-    /// file paths, which happens once per process when Common/CommonUtil/Configurator are first
-    /// touched. Tests that touch them call Ensure first and join the "BELLERO config" collection.
+    /// Redirects the config folder before any test of the assembly runs (Mono runs no module
+    /// initialisers, and 004 fixes its paths the first time it is touched).
+    /// </summary>
+    public class CommonTestFramework : XunitTestFramework
+    {
+        public CommonTestFramework(IMessageSink messageSink) : base(messageSink)
+        {
+            CommonTestHome.Redirect();
+        }
+    }
+
+    /// <summary>
+    /// Points ApplicationData (XDG_CONFIG_HOME under Mono) at a temp folder while 004 computes its
+    /// file paths, which it does once per process, so no test reads or writes the user's real config
+    /// file. The variable is restored afterwards so that programs the tests start see the caller's.
+    /// Tests that write the config file or Configurator.config join the "BELLERO config" collection.
     /// </summary>
     public static class CommonTestHome
     {
@@ -27,20 +44,27 @@ namespace BELLERO.Tests
         static CommonTestHome()
         {
             Directory.CreateDirectory(Folder);
+            string previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
+            FixPaths();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
         }
+
+        public static void Redirect() { }
 
         public static void Ensure()
         {
-            Check(Folder);
+            Assert.StartsWith(Folder, FixPaths());
         }
 
-        // Kept apart from Ensure: Mono runs Common's static initialiser when it compiles a method
-        // that reads it, which must happen only after the variable is set.
+        // Kept apart from the static constructor: Mono runs Common's static initialiser when it
+        // compiles a method that reads it, which must happen only after the variable is set.
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void Check(string folder)
+        private static string FixPaths()
         {
-            Assert.StartsWith(folder, Common.configfile_path);
+            Assert.StartsWith(Common.configfile_path.Substring(0, Common.configfile_path.Length - "SpreadSheetSpace.conf".Length),
+                CommonUtil.file_path);
+            return Common.configfile_path;
         }
     }
 

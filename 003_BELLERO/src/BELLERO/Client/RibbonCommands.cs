@@ -60,7 +60,8 @@ namespace SheetExport
 
         /// <summary>
         /// The off state survives restarts as the file Core.inactivefile_path. Called once from
-        /// Core.Init: attaches the Excel events when on and tells the ribbon.
+        /// Core.Init, before the background thread exists: attaches the Excel events when on and
+        /// tells the ribbon.
         /// </summary>
         public static void RestoreActiveState()
         {
@@ -77,7 +78,6 @@ namespace SheetExport
                     File.Delete(Core.inactivefile_path);
                 }
                 Core.AddAllEvents();
-                Core.TriggerBackgroundThread();
             }
             else
             {
@@ -105,6 +105,11 @@ namespace SheetExport
                 {
                     case Constants.RIBBON_G_SWITCH:
                         SetActive(!isActive);
+                        if (isActive)
+                        {
+                            // Work that waited while the add-in was off runs now.
+                            Core.TriggerBackgroundThread();
+                        }
                         break;
                     case Constants.RIBBON_G_STATUS:
                     case Constants.RIBBON_MENU_STATUS:
@@ -242,7 +247,6 @@ namespace SheetExport
             catch (Exception ex)
             {
                 Logger.Error("Ribbon action " + id, ex);
-                Console.WriteLine("DEBUGX " + ex);
                 Error.HandleException(ex);
             }
         }
