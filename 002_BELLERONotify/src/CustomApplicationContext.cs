@@ -32,12 +32,11 @@ namespace BELLERO.Notify
         /// Created on the UI thread; calls from other threads are marshalled through it.
         /// </summary>
         private Control uiThread;
-        private bool connected = false;
 
         /// <summary>
         /// Shown notifications, newest first, at most config.history_size of them (10 when unset).
         /// </summary>
-        public readonly List<string> notificationHistory = new List<string>();
+        private readonly List<string> notificationHistory = new List<string>();
 
         internal Notify notify;
 
@@ -72,7 +71,6 @@ namespace BELLERO.Notify
         /// </summary>
         private void SetStatusIcon(bool state)
         {
-            connected = state;
             int size = SystemInformation.SmallIconSize.Width;
             Icon icon;
             if (size >= 32)
@@ -89,16 +87,6 @@ namespace BELLERO.Notify
             notifyIcon.Icon = icon;
             notifyIcon.Text = state ? Strings.NOTIFY_TOOLTIP_CONNECTED : Strings.NOTIFY_TOOLTIP_NOT_CONNECTED;
             notifyIcon.Visible = visible;
-        }
-
-        public bool IsConnected
-        {
-            get { return connected; }
-        }
-
-        public string IconText
-        {
-            get { return notifyIcon.Text; }
         }
 
         private void OnUiThread(Action action)
@@ -244,7 +232,7 @@ namespace BELLERO.Notify
             historyItem.DropDownItems.Add(new ToolStripMenuItem(Strings.NOTIFICATION_HISTORY_CLEAR, Resource.clear16, (sender, e) => ClearHistory()));
         }
 
-        public void ClearHistory()
+        private void ClearHistory()
         {
             lock (notificationHistory)
             {
@@ -269,7 +257,7 @@ namespace BELLERO.Notify
         /// <summary>
         /// The management console on the configured server.
         /// </summary>
-        public string ManagementConsoleAddress
+        private string ManagementConsoleAddress
         {
             get
             {
@@ -291,7 +279,7 @@ namespace BELLERO.Notify
             }
         }
 
-        public string AboutText
+        private string AboutText
         {
             get
             {
@@ -343,14 +331,12 @@ namespace BELLERO.Notify
         }
 
         /// <summary>
-        /// Called on the Notify worker at start and after a login.
+        /// Called on the Notify worker at start and after a login: names the account in use.
         /// </summary>
         public static void NotifyStartMessage()
         {
-            CustomApplicationContext tray = current;
-            if (tray == null)
-                return;
-            tray.OnUiThread(() => ShowNotification(Strings.SPREADSHEETSPACE, tray.connected ? Strings.NOTIFY_TOOLTIP_CONNECTED : Strings.NOTIFY_TOOLTIP_NOT_CONNECTED, ""));
+            string account = Configurator.config.email ?? Configurator.config.user_name;
+            ShowNotification(Strings.SPREADSHEETSPACE, string.IsNullOrEmpty(account) ? Strings.NOTIFY_TOOLTIP_NOT_CONNECTED : account, "");
         }
 
         /// <summary>

@@ -216,7 +216,11 @@ namespace BELLERO.Stubs.Server
         {
             string m = r.method;
             if (m == "POST" && p.StartsWith("/authenticate/"))
-                return Reply.Json(store.Authenticate(store.Auth(r)));
+            {
+                // The client reads a refused sign-in from a body that starts with "ERROR".
+                try { return Reply.Json(store.Authenticate(store.Auth(r))); }
+                catch (HttpError e) when (e.status == 401) { return Reply.Text("ERROR " + e.Message); }
+            }
             if (m == "GET" && p == "/object/global/features")
                 return Reply.Json(store.globalFeatures);
             if (m == "GET" && p == "/object/user/features")
