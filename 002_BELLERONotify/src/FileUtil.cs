@@ -52,12 +52,7 @@ namespace BELLERO.Notify
                 throw new LanlerioException(Strings.ERROR_MISSING_VIEW);
             }
 
-            VersionInfo current = null;
-            Dictionary<long, VersionInfo> versions = readInfoFileView(view);
-            if (versions != null)
-            {
-                versions.TryGetValue(getSequenceNumber(view), out current);
-            }
+            VersionInfo current = CurrentVersion(view);
             List<string> optionalFileName = new List<string>();
             if (current != null && current.templatePath != null)
             {
@@ -137,12 +132,7 @@ namespace BELLERO.Notify
                     SaveView(pullResponse, view, true, pullResponse.seqNum, ts, true, false, sender);
                 }
 
-                VersionInfo current = null;
-                Dictionary<long, VersionInfo> versions = readInfoFileView(view);
-                if (versions != null)
-                {
-                    versions.TryGetValue(getSequenceNumber(view), out current);
-                }
+                VersionInfo current = CurrentVersion(view);
                 view.seqNum = getSequenceNumber(view);
                 view.filename = current != null ? current.csvPath : null;
                 return true;
@@ -177,18 +167,26 @@ namespace BELLERO.Notify
         }
 
         /// <summary>
-        /// True when the current version's data file is on disk (VIEW_FILE), or, for other types,
-        /// when anything of the view is stored.
+        /// The stored record of the current local version, or null.
+        /// </summary>
+        private static VersionInfo CurrentVersion(View view)
+        {
+            VersionInfo current = null;
+            Dictionary<long, VersionInfo> versions = readInfoFileView(view);
+            if (versions != null)
+            {
+                versions.TryGetValue(getSequenceNumber(view), out current);
+            }
+            return current;
+        }
+
+        /// <summary>
+        /// True when the current version's data file is on disk (every caller asks for VIEW_FILE).
         /// </summary>
         public static bool HaveView(View view, ObjType type)
         {
-            if (type != ObjType.VIEW_FILE)
-            {
-                return Directory.Exists(ViewFolder(view));
-            }
-            Dictionary<long, VersionInfo> versions = readInfoFileView(view);
-            VersionInfo current;
-            return versions != null && versions.TryGetValue(getSequenceNumber(view), out current) && current.csvPath != null && File.Exists(current.csvPath);
+            VersionInfo current = CurrentVersion(view);
+            return current != null && current.csvPath != null && File.Exists(current.csvPath);
         }
 
         /// <summary>

@@ -579,8 +579,8 @@ namespace BELLERO.Notify
                 {
                     // A short-lived client connection releases WaitForConnection if the send
                     // thread is parked there. The 100 ms timeout and swallowed error cover the
-                    // case where it was not waiting. "." is the local machine on Windows, and the only
-                    // server name Mono accepts elsewhere.
+                    // case where it was not waiting.
+                    // "." is the local machine on Windows, and the only server name Mono accepts elsewhere.
                     NamedPipeClientStream npipeClientSend = new NamedPipeClientStream(".", pipeNotify, PipeDirection.In);
                     try { npipeClientSend.Connect(100); }
                     catch { };

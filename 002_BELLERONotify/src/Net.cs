@@ -62,6 +62,7 @@ namespace BELLERO.Notify
                 orchestrator.BaseAddress = new Uri(defaultServerAddress + "/services/businessprocessmanager/orchestrator/");
             }
             offlineDataStockAPI = orchestrator.BaseAddress.GetLeftPart(UriPartial.Authority) + "/stockapi";
+            
         }
         
         /// <summary>

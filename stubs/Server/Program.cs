@@ -1,7 +1,7 @@
 // Stand-in for the product's server as the tray program (002_BELLERONotify) reaches it over HTTP:
 // this file is the HTTP front (listener on 127.0.0.1, path routing, credential headers) for the
-// orchestrator, the broker (SBC), the view server, the history server, the stock API and the
-// recalculate service. State and answers are in Store.cs, the recalculation in Recalc.cs.
+// orchestrator, the broker (SBC), the view server, the history server and the stock API. State
+// and answers are in Store.cs.
 using System;
 using System.IO;
 using System.Net;
@@ -62,38 +62,19 @@ namespace BELLERO.Stubs.Server
     public static class Program
     {
         public const int DEFAULT_PORT = 8765;
-        public const int DEFAULT_RECALC_PORT = 3003;
 
         static Store store;
 
         public static int Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : DEFAULT_PORT;
-            int recalcPort = args.Length > 1 ? int.Parse(args[1]) : DEFAULT_RECALC_PORT;
-            string dataFile = args.Length > 2 ? args[2] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.json");
+            string dataFile = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.json");
 
             store = new Store(File.ReadAllText(dataFile), "http://127.0.0.1:" + port);
 
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            if (recalcPort > 0 && recalcPort != port)
-            {
-                // Recalculate sits on its own port (002 builds ":3003/recalculate"); the server runs
-                // on without it when that port is taken.
-                try
-                {
-                    HttpListener recalc = new HttpListener();
-                    recalc.Prefixes.Add("http://127.0.0.1:" + recalcPort + "/");
-                    recalc.Start();
-                    new Thread(() => Serve(recalc)) { IsBackground = true }.Start();
-                    Console.WriteLine("recalculate on http://127.0.0.1:" + recalcPort + "/recalculate");
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("recalculate port " + recalcPort + " not available: " + e.Message);
-                }
-            }
             Console.WriteLine("listening on http://127.0.0.1:" + port + "/ (users from " + dataFile + ")");
             Serve(listener);
             return 0;
@@ -122,9 +103,7 @@ namespace BELLERO.Stubs.Server
                 req.method = ctx.Request.HttpMethod;
                 req.userName = ctx.Request.Headers["user_name"];
                 req.password = ctx.Request.Headers["password"];
-                // 002 sends JSON as UTF-8 and the recalculate body as ISO-8859-1 with no charset.
-                Encoding enc = req.path == "/recalculate" ? Encoding.GetEncoding("iso-8859-1") : Encoding.UTF8;
-                using (StreamReader sr = new StreamReader(ctx.Request.InputStream, enc))
+                using (StreamReader sr = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
                     req.body = sr.ReadToEnd();
                 reply = Route(req);
             }
@@ -157,8 +136,6 @@ namespace BELLERO.Stubs.Server
         static Reply Route(Req r)
         {
             string p = r.path;
-            if (p == "/recalculate" && r.method == "POST")
-                return Reply.Text(Recalc.Run(r.body));
             if (p.StartsWith("/broker/"))
                 return Broker(r, p.Substring("/broker".Length));
             if (p.StartsWith("/viewserver/"))
@@ -280,8 +257,6 @@ namespace BELLERO.Stubs.Server
                 return Reply.Json(store.MarketSubscribe(store.Auth(r), r.Json(), p == "/market/subscribe"));
             if (m == "POST" && p == "/market/view/create")
                 return Reply.Json(store.CreateMarketView(store.Auth(r), r.Json()));
-            if ((m == "POST" || m == "DELETE") && p == "/api/notify")
-                return Reply.Text(store.ApiNotify(store.Auth(r), r.Json(), m == "POST"));
             throw new HttpError(404, "no such path " + m + " " + p);
         }
     }

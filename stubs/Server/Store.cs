@@ -41,9 +41,7 @@ namespace BELLERO.Stubs.Server
     {
         public string id, userId;
         public long created;
-        public bool registered;
         public List<KeyValuePair<long, string>> queue = new List<KeyValuePair<long, string>>();
-        public HashSet<string> watched = new HashSet<string>();
     }
 
     public class SharingRec
@@ -277,7 +275,7 @@ namespace BELLERO.Stubs.Server
             foreach (User r in (audience ?? Audience(v)).ToList())
             {
                 if (r.id == actor.id) continue;
-                Queue(r.id, v.id, Message(v, actor, r, type, ts), ts);
+                Queue(r.id, Message(v, actor, r, type, ts), ts);
                 if (role != null)
                     history.Add(new JObject { ["id"] = NewId("h"), ["view_id"] = v.id, ["viewServer"] = v.view_server, ["recipient_id"] = r.id, ["event_time"] = ts, ["role"] = role });
             }
@@ -295,10 +293,10 @@ namespace BELLERO.Stubs.Server
             }.ToString(Formatting.None);
         }
 
-        void Queue(string userId, string viewId, string text, long ts)
+        void Queue(string userId, string text, long ts)
         {
             foreach (Session s in sessions.Values)
-                if (s.userId == userId || s.watched.Contains(viewId))
+                if (s.userId == userId)
                     s.queue.Add(new KeyValuePair<long, string>(ts, text));
         }
 
@@ -605,20 +603,6 @@ namespace BELLERO.Stubs.Server
                 string id = S(body, "sessionId");
                 if (id == null || !sessions.TryGetValue(id, out Session s) || s.userId != u.id)
                     throw new HttpError(404, "no session " + id + " for " + u.user_name);
-                s.registered = true;
-                return "OK";
-            }
-        }
-
-        public string ApiNotify(User u, JToken body, bool add)
-        {
-            lock (gate)
-            {
-                string id = S(body, "sessionId");
-                if (id == null || !sessions.TryGetValue(id, out Session s) || s.userId != u.id)
-                    throw new HttpError(404, "no session " + id + " for " + u.user_name);
-                string uuid = S(body, "uuid");
-                if (add) s.watched.Add(uuid); else s.watched.Remove(uuid);
                 return "OK";
             }
         }
@@ -721,7 +705,7 @@ namespace BELLERO.Stubs.Server
             return new JObject
             {
                 ["id"] = v.id, ["view_server"] = v.view_server, ["owner"] = UserBase(ById(v.ownerId)), ["description"] = v.description,
-                ["comment"] = v.comment, ["publication_time"] = v.publication_time, ["client_type"] = 0, ["subscribers"] = v.subscribers.Count
+                ["comment"] = v.comment, ["publication_time"] = v.publication_time, ["client_type"] = 0
             };
         }
 

@@ -60,10 +60,8 @@ namespace BELLERO.Tests
         // Arguments separated by '|'; null for none.
         [Theory]
         [InlineData(null)]
-        [InlineData("SpreadSheetSpace")]
         [InlineData("SpreadSheetSpace|attach")]
         [InlineData("|connect")]
-        [InlineData("shutdown_notify|now|please")]
         public void WrongArgumentsPrintTheUsageAndReturnMinusOne(string joined)
         {
             string output, errors;

@@ -358,6 +358,7 @@ namespace BELLERO.Tests
         {
             const string body = "{\"id\":\"v1\",\"text\":\"a \\\"quoted\\\" value\"}";
             Assert.Equal(body, ReadAs<GenericRequest>(new GenericRequest(BELLEROGetType.EVENT_CREATION, body), BELLEROGetType.EVENT_CREATION).body);
+            Assert.Equal(body, ReadAs<ClientLoginRequest>(new ClientLoginRequest(BELLEROGetType.LOGIN, body), BELLEROGetType.LOGIN).body);
             Assert.Equal(body, ReadAs<ClientObjectListUpdateRequest>(new ClientObjectListUpdateRequest(BELLEROGetType.OBJECTLIST_UPDATE, body), BELLEROGetType.OBJECTLIST_UPDATE).body);
             Assert.Equal(body, ReadAs<ClientGetFormRequest>(new ClientGetFormRequest(BELLEROGetType.GET_FORM, body), BELLEROGetType.GET_FORM).body);
             Assert.Equal(body, ReadAs<ClientRecalculateRequest>(new ClientRecalculateRequest(BELLEROGetType.RECALCULATE, body), BELLEROGetType.RECALCULATE).body);
@@ -387,20 +388,6 @@ namespace BELLERO.Tests
 
             var unsub = ReadAs<ClientUnsubscribeRequest>(new ClientUnsubscribeRequest(BELLEROGetType.UNSUBSCRIBE, "v4", "vs4"), BELLEROGetType.UNSUBSCRIBE);
             Assert.Equal(new[] { "v4", "vs4" }, new[] { unsub.id, unsub.view_server });
-        }
-
-        [Fact]
-        public void Login_request_carries_a_ClientLogin_as_JSON_text()
-        {
-            string login = JsonConvert.SerializeObject(new ClientLogin("http://127.0.0.1:8080/tspace", "", 80, true, false, true, "dom",
-                true, "alice", "pw d", "127.0.0.1", 3128m, "pu", "pp", new Culture(null), true));
-            var request = ReadAs<ClientLoginRequest>(new ClientLoginRequest(BELLEROGetType.LOGIN, login), BELLEROGetType.LOGIN);
-
-            ClientLogin read = JsonConvert.DeserializeObject<ClientLogin>(request.body);
-            Assert.Equal(new object[] { "http://127.0.0.1:8080/tspace", "", 80m, true, false, true, "dom", true, "alice", "pw d", "127.0.0.1", 3128m, "pu", "pp", "", true },
-                new object[] { read.serverAddress, read.serverIPAdressTextBox, read.serverPort, read.useHttps, read.untrusted_cert, read.useProxy,
-                    read.proxyDomain, read.useCredentials, read.userName, read.password, read.proxy, read.port, read.proxyUserName,
-                    read.proxyPassword, read.culture.GetName(), read.testConfig });
         }
     }
 }

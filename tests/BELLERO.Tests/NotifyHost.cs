@@ -64,7 +64,7 @@ namespace BELLERO.Tests
 
         public void StartServer()
         {
-            Server = Start(BuiltExe(Path.Combine("stubs", "Server"), "Server.exe"), Port + " 0", null);
+            Server = Start(BuiltExe(Path.Combine("stubs", "Server"), "Server.exe"), Port.ToString(), null);
             WaitFor(() => { try { Http("GET", "/tspace/object/global/features", null, null); return true; } catch (WebException) { return false; } }, 10000, "server up");
         }
 
@@ -183,6 +183,20 @@ namespace BELLERO.Tests
             }
             using (WebResponse resp = req.GetResponse())
                 return new StreamReader(resp.GetResponseStream()).ReadToEnd();
+        }
+
+        /// <summary>A file as the add-in pushes it unencrypted: Base64 of a DataEncrypt JSON.</summary>
+        public static string Blob(string text)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"Encrypt\":false,\"symmetricKeys\":null,\"data\":" + Newtonsoft.Json.JsonConvert.SerializeObject(text) + ",\"symmetricAlgorithm\":99}"));
+        }
+
+        /// <summary>bob shares a view with alice straight on the server; returns its id.</summary>
+        public string BobSharesWithAlice(string text)
+        {
+            string reply = Http("POST", "/viewserver/push", "bob",
+                "{\"fileList\":[{\"filename\":null,\"sequenceNumber\":1,\"data\":\"" + Blob(text) + "\",\"type\":0}],\"owner\":\"u2\",\"usersPermission\":[{\"mail\":\"alice@example.com\",\"permissionType\":0}],\"description\":\"shared\",\"fromAddin\":true,\"metadata\":\"{}\"}");
+            return (string)Newtonsoft.Json.Linq.JObject.Parse(reply)["viewId"];
         }
 
         public void Dispose()

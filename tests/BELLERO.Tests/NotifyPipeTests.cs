@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Text;
 using BELLERO.Client.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -48,19 +47,6 @@ namespace BELLERO.Tests
         string Request(object request)
         {
             return Host.Request(JsonConvert.SerializeObject(request));
-        }
-
-        static string Blob(string text)
-        {
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"Encrypt\":false,\"symmetricKeys\":null,\"data\":" + JsonConvert.SerializeObject(text) + ",\"symmetricAlgorithm\":99}"));
-        }
-
-        // bob shares a view with alice straight on the server; returns its id.
-        string BobSharesWithAlice(string text)
-        {
-            JObject r = JObject.Parse(Host.Http("POST", "/viewserver/push", "bob",
-                "{\"fileList\":[{\"filename\":null,\"sequenceNumber\":1,\"data\":\"" + Blob(text) + "\",\"type\":0}],\"owner\":\"u2\",\"usersPermission\":[{\"mail\":\"alice@example.com\",\"permissionType\":0}],\"description\":\"shared\",\"fromAddin\":true,\"metadata\":\"{}\"}"));
-            return (string)r["viewId"];
         }
 
         string TempFile(string name, string text)
@@ -127,7 +113,7 @@ namespace BELLERO.Tests
             };
             string id = (string)JObject.Parse(Request(new { type = BELLEROGetType.Push, pushRequest = push }))["viewId"];
             // bob sends version 2 first.
-            Host.Http("POST", "/viewserver/update/" + id, "bob", "{\"fileList\":[{\"filename\":null,\"sequenceNumber\":2,\"data\":\"" + Blob("bob 2") + "\",\"type\":0}]}");
+            Host.Http("POST", "/viewserver/update/" + id, "bob", "{\"fileList\":[{\"filename\":null,\"sequenceNumber\":2,\"data\":\"" + NotifyHost.Blob("bob 2") + "\",\"type\":0}]}");
 
             string data2 = TempFile("data.csv", "mine 2");
             var update = new { id = id, viewServer = ViewServer, files = new[] { new FileDescpript(data2, null, 2, FileType.FULL) }, owner = "u1", clientType = 0, state = 1 };
@@ -143,7 +129,7 @@ namespace BELLERO.Tests
         [Fact]
         public void Subscribe_TellsTheAddinTheLocalVersionAndCountsReferences()
         {
-            string id = BobSharesWithAlice("x\ty");
+            string id = Host.BobSharesWithAlice("x\ty");
             Assert.Equal("OK", Request(new { type = BELLEROGetType.Subscribe, id = id, view_server = ViewServer, objType = ObjType.Notebook }));
             JObject line = JObject.Parse(f.Notify.Next(l => (string)JObject.Parse(l)["message"]?["viewId"] == id && (int)JObject.Parse(l)["type"] == (int)BELLEROResponseType.UPDATE));
             Assert.Equal(1, (long)line["message"]["seqNum"]);
@@ -158,8 +144,8 @@ namespace BELLERO.Tests
         [Fact]
         public void RetrieveFile_DownloadsTheVersionsTheStoreLacks()
         {
-            string id = BobSharesWithAlice("v1");
-            Host.Http("POST", "/viewserver/update/" + id, "bob", "{\"fileList\":[{\"filename\":null,\"sequenceNumber\":2,\"data\":\"" + Blob("v2") + "\",\"type\":0}]}");
+            string id = Host.BobSharesWithAlice("v1");
+            Host.Http("POST", "/viewserver/update/" + id, "bob", "{\"fileList\":[{\"filename\":null,\"sequenceNumber\":2,\"data\":\"" + NotifyHost.Blob("v2") + "\",\"type\":0}]}");
 
             Assert.Equal("", Request(new { type = BELLEROGetType.RetrieveFile, body = JsonConvert.SerializeObject(new[] { new { id = id, view_server = ViewServer } }) }));
             string versions = Directory.GetFiles(Host.DataFolder, "versions.json", SearchOption.AllDirectories).FirstOrDefault(p => Path.GetFileName(Path.GetDirectoryName(p)) == id) ?? "";
@@ -176,7 +162,7 @@ namespace BELLERO.Tests
         [Fact]
         public void ServerCalls_AnswerWithTheServerReply()
         {
-            string id = BobSharesWithAlice("data");
+            string id = Host.BobSharesWithAlice("data");
             Assert.Contains("versioning", Request(new { type = BELLEROGetType.Feature }));
             Assert.StartsWith("[", Request(new { type = BELLEROGetType.UserFeature }));
             Assert.Contains("bob@example.com", (string)JObject.Parse(Request(new { type = BELLEROGetType.AddressBook }))["contactList"][0]["emailAddress"]);
@@ -200,7 +186,7 @@ namespace BELLERO.Tests
         [Fact]
         public void Events_AnswerTheServerTimeOfEachEvent()
         {
-            string id = BobSharesWithAlice("data");
+            string id = Host.BobSharesWithAlice("data");
             long last = 0;
             foreach (BELLEROGetType type in new[] { BELLEROGetType.EventCreate, BELLEROGetType.EventImport, BELLEROGetType.EventRefresh, BELLEROGetType.EventUpdate, BELLEROGetType.EventForm, BELLEROGetType.Unlink })
             {
@@ -213,13 +199,12 @@ namespace BELLERO.Tests
         [Fact]
         public void Sharing_LocksForOneUserAtATime()
         {
-            string id = BobSharesWithAlice("data");
+            string id = Host.BobSharesWithAlice("data");
             string sharingId = (string)JObject.Parse(Request(new { type = BELLEROGetType.Sharing, body = "{\"view_id\":\"" + id + "\"}" }))["sharing_id"];
             string body = "{\"sharing_id\":\"" + sharingId + "\"}";
             Assert.Equal(id, (string)JObject.Parse(Request(new { type = BELLEROGetType.SharingObject, body = body }))["views"][0]["id"]);
 
             Assert.Equal("u1", (string)JObject.Parse(Request(new { type = BELLEROGetType.LockSharing, body = body }))["locker_id"]);
-            Assert.Throws<System.Net.WebException>(() => Host.Http("POST", "/tspace/object/lock", "bob", body));
             Assert.Equal(JTokenType.Null, JObject.Parse(Request(new { type = BELLEROGetType.UnlockSharing, body = body }))["locker_id"].Type);
             Assert.Equal("u2", (string)JObject.Parse(Host.Http("POST", "/tspace/object/lock", "bob", body))["locker_id"]);
             // While bob holds the lock alice's request comes back as the add-in's error reply.

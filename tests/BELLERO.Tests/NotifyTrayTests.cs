@@ -62,10 +62,8 @@ namespace BELLERO.Tests
                     notify.Next(l => IsStatus(l, true), 20000);
 
                     // bob shares a view with alice: the server queues a message for her session.
-                    string data = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("{\"Encrypt\":false,\"symmetricKeys\":null,\"data\":\"a\\tb\",\"symmetricAlgorithm\":99}"));
-                    JObject pushed = JObject.Parse(host.Http("POST", "/viewserver/push", "bob",
-                        "{\"fileList\":[{\"filename\":null,\"sequenceNumber\":1,\"data\":\"" + data + "\",\"type\":0}],\"owner\":\"u2\",\"usersPermission\":[{\"mail\":\"alice@example.com\",\"permissionType\":0}],\"description\":\"Q3\",\"fromAddin\":true,\"metadata\":\"{}\"}"));
-                    string line = notify.Next(l => JObject.Parse(l)["message"]?["viewId"]?.ToString() == (string)pushed["viewId"]);
+                    string id = host.BobSharesWithAlice("a\tb");
+                    string line = notify.Next(l => JObject.Parse(l)["message"]?["viewId"]?.ToString() == id);
                     Assert.Equal("NEW_VIEW", (string)JObject.Parse(line)["message"]["notificationType"]);
 
                     host.StopServer();
@@ -87,9 +85,7 @@ namespace BELLERO.Tests
                 host.StopTray();
 
                 // While the tray is away bob shares a view with alice.
-                string data = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("{\"Encrypt\":false,\"symmetricKeys\":null,\"data\":\"missed\",\"symmetricAlgorithm\":99}"));
-                string id = (string)JObject.Parse(host.Http("POST", "/viewserver/push", "bob",
-                    "{\"fileList\":[{\"filename\":null,\"sequenceNumber\":1,\"data\":\"" + data + "\",\"type\":0}],\"owner\":\"u2\",\"usersPermission\":[{\"mail\":\"alice@example.com\",\"permissionType\":0}],\"description\":\"away\",\"fromAddin\":true,\"metadata\":\"{}\"}"))["viewId"];
+                string id = host.BobSharesWithAlice("missed");
 
                 host.StartTray("alice", "alice-pw");
                 Func<string> viewFolder = () => Directory.GetDirectories(host.DataFolder, id, SearchOption.AllDirectories).FirstOrDefault();
@@ -123,8 +119,9 @@ namespace BELLERO.Tests
                     string reply = host.Request(Newtonsoft.Json.JsonConvert.SerializeObject(new { type = 14, body = login }));
                     Assert.Equal("u1", reply);
 
-                    notify.Next(l => IsStatus(l, false));
-                    notify.Next(l => IsStatus(l, true));
+                    notify.Next(l => IsStatus(l, false), 20000);
+                    // A restart that meets the one still running retries after the base delay of 10 s.
+                    notify.Next(l => IsStatus(l, true), 20000);
                 }
                 NotifyHost.WaitFor(() => host.Log.Contains("Notify - Reload Configurator"), 10000, "config reload");
                 // The login restarts the upgrader.
