@@ -137,7 +137,8 @@ namespace BELLERO.Client
 
         /// <summary>
         /// Versions of the object kept by the tray program. withTemplate asks for the template
-        /// of each version as well as its data.
+        /// of each version as well as its data. null when the tray program cannot answer, as the
+        /// task pane expects.
         /// </summary>
         public static ClientPullListResponse pullList(BELLEROObj obj, bool withTemplate)
         {
@@ -148,7 +149,13 @@ namespace BELLERO.Client
             }
             files.Add(DATA_FILE);
             PullRequest request = new PullRequest(obj.id, obj.view_server, files, obj.sequenceNumber, obj.type);
-            return ClientPullListResponse.Deserialize(Send(BELLEROGetType.PULL_LIST, JsonConvert.SerializeObject(request)));
+            string response = PipeBridge.SendRequest(BELLEROGetType.PULL_LIST, JsonConvert.SerializeObject(request));
+            if (response == null || response.Length == 0 || response.StartsWith(ERROR_PREFIX))
+            {
+                Logger.Error("pullList " + obj.id + ": " + response);
+                return null;
+            }
+            return ClientPullListResponse.Deserialize(response);
         }
 
         /// <summary>

@@ -2694,6 +2694,12 @@ namespace BELLERO.Client
 
             public static stdole.IPictureDisp PictureFromImage(Image image)
             {
+                // Mono has no OLE pictures (AxHost throws NotImplementedException); there the
+                // control goes without its picture (PLAN decision 6).
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    return null;
+                }
                 return (stdole.IPictureDisp)AxHost.GetIPictureDispFromPicture(image);
             }
 

@@ -1644,7 +1644,7 @@ namespace BELLERO.Client
                     activeState = Addin.Visible2013;
                 }
 
-                Addin.ctp = Addin._ctpFactory.CreateCTP("SSSTP", Strings.SPREADSHEETSPACE);
+                Addin.ctp = Addin._ctpFactory.CreateCTP(BELLEROTaskPane.ProgId_TaskPane, Strings.SPREADSHEETSPACE);
 
                 // The new pane is only docked and shown when the old one was visible. It is 300
                 // pixels wide on the right and cannot be moved.

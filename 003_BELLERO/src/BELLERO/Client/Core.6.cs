@@ -413,7 +413,7 @@ namespace BELLERO.Client
             // Wait indefinitly
             try
             {
-                var result = dispatcherOperation.Wait();
+                var result = WaitFor(dispatcherOperation);
             }
             catch (Exception e)
             {
@@ -422,6 +422,39 @@ namespace BELLERO.Client
                 throw;
             }
             return dispatcherOperation.Result;
+        }
+
+        /// <summary>
+        /// DispatcherOperation.Wait. Mono's WindowsBase lacks it (NotImplementedException), so
+        /// there the caller waits for the operation to complete or abort, pumping the dispatcher
+        /// when it is the dispatcher's own thread (PLAN decision 6).
+        /// </summary>
+        private static System.Windows.Threading.DispatcherOperationStatus WaitFor(System.Windows.Threading.DispatcherOperation operation)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return operation.Wait();
+            }
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            using (var done = new ManualResetEvent(false))
+            {
+                EventHandler finished = delegate { frame.Continue = false; done.Set(); };
+                operation.Completed += finished;
+                operation.Aborted += finished;
+                if (operation.Status == System.Windows.Threading.DispatcherOperationStatus.Pending ||
+                    operation.Status == System.Windows.Threading.DispatcherOperationStatus.Executing)
+                {
+                    if (dispatcher.CheckAccess())
+                    {
+                        System.Windows.Threading.Dispatcher.PushFrame(frame);
+                    }
+                    else
+                    {
+                        done.WaitOne();
+                    }
+                }
+            }
+            return operation.Status;
         }
 
         /// <summary>
@@ -440,7 +473,7 @@ namespace BELLERO.Client
             // Wait indefinitly
             try
             {
-                var result = dispatcherOperation.Wait();
+                var result = WaitFor(dispatcherOperation);
             }
             catch (Exception e)
             {

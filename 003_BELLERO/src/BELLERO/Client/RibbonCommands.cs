@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using BELLERO.Client;
@@ -435,8 +434,18 @@ namespace SheetExport
             ListForm form = new ListForm(filter);
             form.StartPosition = FormStartPosition.CenterScreen;
             ProgressBarHandler.DisplayProgressBar(Strings.PROGRESSBAR_WAIT, Strings.PROGRESSBAR_SHOW_LIST);
-            PopulateListForm(form);
-            ProgressBarHandler.CloseProgressBar();
+            try
+            {
+                PopulateListForm(form);
+                ProgressBarHandler.CloseProgressBar();
+            }
+            catch (Exception ex)
+            {
+                // The list still opens, empty; its search asks the server again.
+                ProgressBarHandler.CloseProgressBar();
+                Logger.Error("PopulateListForm", ex);
+                Error.HandleException(ex);
+            }
             form.ShowDialog();
             form.Dispose();
             RefreshSelectedObjects(null);
@@ -666,7 +675,20 @@ namespace SheetExport
             }
             string message;
             ViewSharing sharing = new ViewSharing(obj.coedit.sharing_id, obj.coedit.sharing_viewserver, Configurator.config.id, obj.id, obj.view_server);
-            if (API.lockSharing(sharing, obj, out message))
+            bool locked;
+            try
+            {
+                locked = API.lockSharing(sharing, obj, out message);
+            }
+            catch (Exception ex)
+            {
+                // Without an answer the lock is not held: the edit that asked for it is refused.
+                Logger.Error("LockCoedit " + obj.localId, ex);
+                obj.locked = false;
+                locked = false;
+                message = ex.Message;
+            }
+            if (locked)
             {
                 obj.manualLocked = manual;
                 obj.Save(true);
