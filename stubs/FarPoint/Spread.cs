@@ -97,9 +97,8 @@ namespace FarPoint.Win.Spread
         public FpSpread() { sheets = new SheetViewCollection(this); DoubleBuffered = true; BackColor = Color.White; }
 
         public SheetViewCollection Sheets { get { return sheets; } }
-        public SheetView ActiveSheet { get { return sheets.FirstOrDefault(); } }
+        SheetView ActiveSheet { get { return sheets.FirstOrDefault(); } }
         public bool AutoClipboard { get; set; }
-        public CellRange Selection { get { return selection; } }
 
         public event CellClickEventHandler CellClick;
         public event SelectionChangingEventHandler SelectionChanging;

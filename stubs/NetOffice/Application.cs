@@ -294,9 +294,6 @@ namespace NetOffice.ExcelApi
             return cancel;
         }
 
-        /// <summary>Undo list entries, newest first.</summary>
-        public IList<string> UndoList { get { return state.UndoList; } }
-
         public event Application_NewWorkbookEventHandler NewWorkbookEvent { add { state.newWorkbook += value; } remove { state.newWorkbook -= value; } }
         public event Application_SheetActivateEventHandler SheetActivateEvent { add { state.sheetActivate += value; } remove { state.sheetActivate -= value; } }
         public event Application_SheetBeforeDeleteEventHandler SheetBeforeDeleteEvent { add { state.sheetBeforeDelete += value; } remove { state.sheetBeforeDelete -= value; } }

@@ -134,7 +134,6 @@ namespace NetOffice.OfficeApi
         readonly Func<IList<string>> entries;
         internal CommandBarComboBox(Func<IList<string>> e) { entries = e; }
         public int accChildCount { get { return entries().Count; } }
-        public int ListCount { get { return entries().Count; } }
         public string get_List(int Index) { return entries()[Index - 1]; }
     }
 
@@ -235,7 +234,6 @@ namespace NetOffice.OfficeApi
     {
         public event Action<string> Invalidated;
         public void Invalidate() { Invalidated?.Invoke(null); }
-        public void InvalidateControl(string ControlID) { Invalidated?.Invoke(ControlID); }
     }
 
     // ---- custom task panes ----
@@ -246,12 +244,11 @@ namespace NetOffice.OfficeApi
     }
 
     /// <summary>Creates task panes; the host passes one to CTPFactoryAvailable and sees the panes
-    /// made through any factory wrapping it (PaneCreated, Panes).</summary>
+    /// made through any factory wrapping it (Panes).</summary>
     public class ICTPFactory : COMObject
     {
         readonly ICTPFactory root;
         readonly List<_CustomTaskPane> panes = new List<_CustomTaskPane>();
-        public event Action<_CustomTaskPane> PaneCreated;
 
         public ICTPFactory(COMObject parentObject, object comProxy)
         {
@@ -269,7 +266,6 @@ namespace NetOffice.OfficeApi
             if (t == null) throw new COMException("No control registered as " + CTPAxID);
             var pane = new _CustomTaskPane(root, CTPTitle, Activator.CreateInstance(t));
             root.panes.Add(pane);
-            root.PaneCreated?.Invoke(pane);
             return pane;
         }
     }
@@ -284,13 +280,11 @@ namespace NetOffice.OfficeApi
         public int Width { get; set; }
         public MsoCTPDockPosition DockPosition { get; set; }
         public MsoCTPDockPositionRestrict DockPositionRestrict { get; set; }
-        public event Action<_CustomTaskPane> Deleted;
 
         public void Delete()
         {
             Visible = false;
             factory.Panes.Remove(this);
-            Deleted?.Invoke(this);
         }
     }
 }

@@ -37,7 +37,6 @@ namespace NetOffice.ExcelApi
         public bool Locked = true;
         public string Hyperlink, Validation;
         public Cell Clone() { return (Cell)MemberwiseClone(); }
-        public bool IsEmpty { get { return Value == null && Formula == null; } }
     }
 
     /// <summary>A1/R1C1 address text and parsing.</summary>

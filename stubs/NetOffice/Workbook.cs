@@ -316,12 +316,6 @@ namespace NetOffice.ExcelApi
 
         public int Count { get { return Items.Count(); } }
 
-        public Name Item(object Index)
-        {
-            if (Index is string) return Items.FirstOrDefault(n => string.Equals(n.Name, (string)Index, StringComparison.OrdinalIgnoreCase) || string.Equals(n.shortName, (string)Index, StringComparison.OrdinalIgnoreCase)) ?? throw new COMException("No such name");
-            return Items.ElementAt(Convert.ToInt32(Index) - 1);
-        }
-
         internal static string Formula(object refersTo)
         {
             var r = refersTo as Range;

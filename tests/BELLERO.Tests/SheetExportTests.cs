@@ -32,7 +32,7 @@ namespace BELLERO.Tests
         {
             object[,] values = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 3 }, new[] { 1, 1 });
             values[1, 1] = 4.5;
-            // With no base sheet a qualified reference cannot be checked, and the cell fails.
+            // With no base sheet a range reference cannot be checked: that cell's shift throws.
             values[1, 2] = "=x:y";
             values[1, 3] = "=1+2";
 

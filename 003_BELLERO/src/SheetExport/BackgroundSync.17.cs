@@ -449,7 +449,7 @@ namespace SheetExport
             List<FileBlob> pendingDelta = null;
             bool sendFull = true;
             PushResponse response = null;
-            bool fullPushRequired = PushTracker.IsFullPushRequired(obj);
+            bool fullPushRequired = PushTracker.NeedsFormulas(obj);
             List<FileBlob> blobs = new List<FileBlob>();
             lock (Core.memoryDelta)
             {
@@ -496,7 +496,7 @@ namespace SheetExport
               response = API.pushUpdate(obj, blobs, workbookData, putData, false);
               // The full-push requirement is cleared only after pushUpdate returns; if it throws,
               // the next run still does a full push.
-              PushTracker.ClearFullPushRequired(obj);
+              PushTracker.MarkPushed(obj);
             }
             obj.encrypted = response.isEncrypt;
             // Every push queues an UPDATE action for the object, handled later by

@@ -27,8 +27,7 @@ namespace SheetExport
 
     /// <summary>
     /// Splits a formula ("=..." text) into operands, functions, subexpressions, arguments and
-    /// operators. Text that does not start with '=' gives no tokens. Whitespace tokens are
-    /// dropped after being used to find intersections.
+    /// operators. Text that does not start with '=' gives no tokens; whitespace gives none.
     /// </summary>
     internal class ExcelFormula
     {
@@ -191,10 +190,6 @@ namespace SheetExport
                     case ' ':
                     case '\n':
                         flush(i);
-                        int start = i;
-                        while (i + 1 < formula.Length && (formula[i + 1] == ' ' || formula[i + 1] == '\n')) i++;
-                        raw.Add(new ExcelFormulaToken(formula.Substring(start, i - start + 1), ExcelFormulaTokenType.Whitespace, ExcelFormulaTokenSubtype.Nothing, start));
-                        valueStart = i + 1;
                         break;
                     case '(':
                         if (value.Length > 0)
@@ -276,80 +271,23 @@ namespace SheetExport
         }
 
         /// <summary>
-        /// Whitespace between two operands (or closing and opening parts) is the intersection
-        /// operator; other whitespace is dropped. Then signs become prefix operators where no
-        /// operand precedes them, infix operators get their kind, and operands are told apart as
-        /// number, logical or range.
+        /// Tells operands apart as number, logical or range.
         /// </summary>
         private void Classify(List<ExcelFormulaToken> raw)
         {
-            for (int k = 0; k < raw.Count; k++)
+            foreach (ExcelFormulaToken t in raw)
             {
-                ExcelFormulaToken t = raw[k];
-                if (t.Type == ExcelFormulaTokenType.Whitespace)
+                if (t.Type == ExcelFormulaTokenType.Operand && t.Subtype == ExcelFormulaTokenSubtype.Nothing)
                 {
-                    ExcelFormulaToken prev = tokens.Count > 0 ? tokens[tokens.Count - 1] : null;
-                    ExcelFormulaToken next = k + 1 < raw.Count ? raw[k + 1] : null;
-                    if (prev != null && next != null && EndsOperand(prev) && BeginsOperand(next))
-                    {
-                        tokens.Add(new ExcelFormulaToken("", ExcelFormulaTokenType.OperatorInfix, ExcelFormulaTokenSubtype.Intersection, t.startIndex));
-                    }
-                    continue;
-                }
-                tokens.Add(t);
-            }
-            for (int k = 0; k < tokens.Count; k++)
-            {
-                ExcelFormulaToken t = tokens[k];
-                ExcelFormulaToken prev = k > 0 ? tokens[k - 1] : null;
-                if (t.Type == ExcelFormulaTokenType.OperatorInfix && (t.Value == "-" || t.Value == "+"))
-                {
-                    if (prev == null || !EndsOperand(prev))
-                    {
-                        t.Type = ExcelFormulaTokenType.OperatorPrefix;
-                        t.Subtype = ExcelFormulaTokenSubtype.Math;
-                    }
-                    else
-                    {
-                        t.Subtype = ExcelFormulaTokenSubtype.Math;
-                    }
-                }
-                else if (t.Type == ExcelFormulaTokenType.OperatorInfix && t.Subtype == ExcelFormulaTokenSubtype.Nothing)
-                {
-                    if (t.Value == "&")
-                        t.Subtype = ExcelFormulaTokenSubtype.Concatenation;
-                    else if (t.Value == "=")
-                        t.Subtype = ExcelFormulaTokenSubtype.Logical;
-                    else
-                        t.Subtype = ExcelFormulaTokenSubtype.Math;
-                }
-                else if (t.Type == ExcelFormulaTokenType.Operand && t.Subtype == ExcelFormulaTokenSubtype.Nothing)
-                {
-                    double d;
-                    if (double.TryParse(t.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d))
+                    if (IsNumberStart(t.Value))
                         t.Subtype = ExcelFormulaTokenSubtype.Number;
                     else if (t.Value == "TRUE" || t.Value == "FALSE")
                         t.Subtype = ExcelFormulaTokenSubtype.Logical;
                     else
                         t.Subtype = ExcelFormulaTokenSubtype.Range;
                 }
-                else if (t.Type == ExcelFormulaTokenType.Function && t.Value.StartsWith("@"))
-                {
-                    t.Value = t.Value.Substring(1);
-                }
+                tokens.Add(t);
             }
-        }
-
-        private static bool EndsOperand(ExcelFormulaToken t)
-        {
-            return t.Type == ExcelFormulaTokenType.Operand || t.Type == ExcelFormulaTokenType.OperatorPostfix ||
-                ((t.Type == ExcelFormulaTokenType.Function || t.Type == ExcelFormulaTokenType.Subexpression) && t.Subtype == ExcelFormulaTokenSubtype.Stop);
-        }
-
-        private static bool BeginsOperand(ExcelFormulaToken t)
-        {
-            return t.Type == ExcelFormulaTokenType.Operand ||
-                ((t.Type == ExcelFormulaTokenType.Function || t.Type == ExcelFormulaTokenType.Subexpression) && t.Subtype == ExcelFormulaTokenSubtype.Start);
         }
     }
 }

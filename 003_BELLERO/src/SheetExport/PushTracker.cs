@@ -26,15 +26,5 @@ namespace SheetExport
                 formulasSent.Add(obj.localId);
             }
         }
-
-        public static bool IsFullPushRequired(BELLEROObj obj)
-        {
-            return NeedsFormulas(obj);
-        }
-
-        public static void ClearFullPushRequired(BELLEROObj obj)
-        {
-            MarkPushed(obj);
-        }
     }
 }
