@@ -545,13 +545,13 @@ namespace BELLERO.Client.Common
         FormRow = 200,
         FormMySent = 201,
         Recipient = 202,
-        Standalone = 203,
+        Standalone = WorkSheet,   // a view the ribbon creates from the selection, as PublishForm's User
         Sender = 204,
-        BELLEROTable = 205,
+        BELLEROTable = FULL_TABLE,   // the kind of an Excel table (EXCEL_LIST_OBJECT)
         Reference = 206,
         STOCKS = 207,
         STREAM = 208,
-        SHARED_RANGE = 209,
+        SHARED_RANGE = CELL_RANGE,   // Core.2 sends its formulas under the same rule as BuildPutData's CELL_RANGE
         CHART_VIEW = 210,
         MARKET_IMAGE = 211,
         XLS = 212,
@@ -565,7 +565,7 @@ namespace BELLERO.Client.Common
         ENTIRE_WORKBOOK_REAL_TIME = 220,
         REAL_TIME = 221,
         BOOK = 222,
-        User = 223
+        User = WorkSheet
     }
 
     public enum BELLEROGetType
