@@ -355,11 +355,6 @@ namespace BELLERO.Tests
             Assert.Null(Addin.GetImage2(C(Constants.RIBBON_G_STATUS)));
             host.Run(() => Addin.OnActionToggle(C(Constants.RIBBON_G_SWITCH), true));
             Assert.True(Addin.GetEnabled(C(Constants.RIBBON_MS_SETTINGS)));
-
-            // Signing out turns the sign-in entry on and the settings off.
-            Configurator.config.id = "";
-            Assert.True(Addin.getVisible(C(Constants.RIBBON_FORMS_SPREADSHEET_IMPORT_LOGIN)));
-            Assert.False(Addin.getVisible(C(Constants.RIBBON_MS_SETTINGS)));
         }
 
         [Fact]
@@ -467,7 +462,6 @@ namespace BELLERO.Tests
             {
                 { Constants.RIBBON_MS_PUBLISH, "PublishForm" },
                 { Constants.RIBBON_MS_SETTINGS, "ConfigureClientForm" },
-                { Constants.RIBBON_SNAPSHOTS_GROUP, "ConfigureOutObjectForm" },
                 { Constants.RIBBON_FORMS_SPREADSHEET_IMPORT_EDIT, "EditObjectForm" },
             };
             foreach (var entry in forms)

@@ -205,7 +205,7 @@ namespace BELLERO.Client
             request.encrypted = obj.encrypted;
             if (obj.coedit != null)
             {
-                request.viewSharing = new ViewSharing(obj.coedit.sharing_id, obj.coedit.sharing_viewserver, Configurator.config.id, obj.id, obj.view_server);
+                request.viewSharing = GetViewSharing(obj);
             }
             return Send<PushResponse>(BELLEROGetType.UPDATE, request);
         }
@@ -291,7 +291,7 @@ namespace BELLERO.Client
 
         #region Co-edit
 
-        private static ViewSharing GetViewSharing(BELLEROObj obj)
+        public static ViewSharing GetViewSharing(BELLEROObj obj)
         {
             return new ViewSharing(obj.coedit.sharing_id, obj.coedit.sharing_viewserver, Configurator.config.id, obj.id, obj.view_server);
         }

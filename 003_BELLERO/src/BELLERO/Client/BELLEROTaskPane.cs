@@ -973,7 +973,8 @@ namespace BELLERO.Client
 
         public void updateRibbonHistory(){
             try {
-                // 0 means nothing pending, 1 an update and 2 an error, the values of Update. For example, workbook icons update and tick give 1, and update and
+                // 0 means nothing pending, 1 an update and 2 an error, the values of
+                // Update. For example, workbook icons update and tick give 1, and update and
                 // error give 2. The ribbon is invalidated only when the value changes.
                 int status = 0;
                 foreach (TreeNode childNode in belleroTaskPane.syncTreeView.Nodes) {

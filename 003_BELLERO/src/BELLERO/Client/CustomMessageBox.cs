@@ -58,10 +58,6 @@ namespace BELLERO.Client
 		{
 			switch (buttons)
 			{
-				case MessageBoxButtons.OKCancel:
-					AddButton("Cancel", DialogResult.Cancel);
-					AddButton("OK", DialogResult.OK);
-					return DialogResult.OK;
 				case MessageBoxButtons.YesNo:
 					AddButton("No", DialogResult.No);
 					AddButton("Yes", DialogResult.Yes);
@@ -71,15 +67,6 @@ namespace BELLERO.Client
 					AddButton("No", DialogResult.No);
 					AddButton("Yes", DialogResult.Yes);
 					return DialogResult.Yes;
-				case MessageBoxButtons.RetryCancel:
-					AddButton("Cancel", DialogResult.Cancel);
-					AddButton("Retry", DialogResult.Retry);
-					return DialogResult.Retry;
-				case MessageBoxButtons.AbortRetryIgnore:
-					AddButton("Ignore", DialogResult.Ignore);
-					AddButton("Retry", DialogResult.Retry);
-					AddButton("Abort", DialogResult.Abort);
-					return DialogResult.Abort;
 				default:
 					AddButton("OK", DialogResult.OK);
 					return DialogResult.OK;

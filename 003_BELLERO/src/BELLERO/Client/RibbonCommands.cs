@@ -674,7 +674,7 @@ namespace SheetExport
                 return;
             }
             string message;
-            ViewSharing sharing = new ViewSharing(obj.coedit.sharing_id, obj.coedit.sharing_viewserver, Configurator.config.id, obj.id, obj.view_server);
+            ViewSharing sharing = API.GetViewSharing(obj);
             bool locked;
             try
             {
@@ -730,7 +730,7 @@ namespace SheetExport
                     return true;
                 }
             }
-            API.unlockSharing(new ViewSharing(obj.coedit.sharing_id, obj.coedit.sharing_viewserver, Configurator.config.id, obj.id, obj.view_server));
+            API.unlockSharing(API.GetViewSharing(obj));
             obj.locked = false;
             obj.manualLocked = false;
             obj.Save(true);
