@@ -149,7 +149,7 @@ namespace BELLERO.Tests
             {
                 Run(() => ExcelSyncScenarios.ScheduleStartupCheck());
                 DateTime end = DateTime.Now.AddSeconds(60);
-                while (DateTime.Now < end && (File.ReadAllText(status) == "OPEN" || File.ReadAllText(status) == "WRITING"))
+                while (DateTime.Now < end && new[] { "OPEN", "WRITING", "" }.Contains(File.ReadAllText(status)))
                 {
                     Thread.Sleep(200);
                 }
@@ -191,9 +191,17 @@ namespace BELLERO.Tests
             }));
             bool finished = done.WaitOne(30000);
             answer = null;
-            if (!finished)
+            // A progress form the step opened closes on a thread of its own; under Mono that
+            // thread and Excel's must not both drive the X display, so the next step waits.
+            var progress = (System.ComponentModel.BackgroundWorker)typeof(ProgressBarHandler)
+                .GetField("bgwProgress", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            for (int wait = 0; finished && progress != null && progress.IsBusy && wait < 300; wait++)
             {
-                throw new TimeoutException("Excel's thread is still in the step; dialogs: " + string.Join(" | ", Shown));
+                Thread.Sleep(50);
+            }
+            if (!finished || (progress != null && progress.IsBusy))
+            {
+                throw new TimeoutException("Excel's thread is still in the step, or its progress form open; dialogs: " + string.Join(" | ", Shown));
             }
             if (error != null)
             {
