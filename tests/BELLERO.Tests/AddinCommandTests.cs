@@ -63,6 +63,20 @@ namespace BELLERO.Tests
             host.Run(() => ((Excel.Range)ws.Cells[6, 5]).Select());
             host.Run(() => host.Addin.OnSelectAction(C(item.Attribute("id").Value, item.Attribute("tag").Value)));
             Assert.Equal("B2:C4", host.Run(() => ((Excel.Range)host.App.Selection).Address(false, false)));
+
+            // An object whose chart was lost opens the repair form instead, which takes the name
+            // of the chart the user then activates.
+            obj.errorChart = true;
+            host.Run(() => host.Addin.OnSelectAction(C(item.Attribute("id").Value, item.Attribute("tag").Value)));
+            RepairChartForm repair = SheetExport.RibbonCommands.ActiveRepairForm;
+            Assert.True(repair != null && repair.Visible && !repair.ok.Enabled);
+            // The first activation of a chart sheet adds the add-in's hidden sheet, the second
+            // stays on the chart.
+            var chart = host.Run(() => (Excel.Chart)((Excel.Workbook)ws.Parent).Charts.Add());
+            host.Run(() => chart.Activate());
+            Assert.Equal(chart.Name, repair.chartNameTextBox.Text);
+            Assert.True(repair.ok.Enabled);
+            host.Run(() => repair.Close());
         }
 
         [Fact]

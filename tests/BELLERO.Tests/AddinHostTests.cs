@@ -471,6 +471,7 @@ namespace BELLERO.Tests
                 { Constants.RIBBON_MS_PUBLISH, "PublishForm" },
                 { Constants.RIBBON_MS_SETTINGS, "ConfigureClientForm" },
                 { Constants.RIBBON_FORMS_SPREADSHEET_IMPORT_EDIT, "EditObjectForm" },
+                { Constants.RIBBON_MS_IMPORT, "ListForm" },
             };
             foreach (var entry in forms)
             {
@@ -485,6 +486,12 @@ namespace BELLERO.Tests
                 ExcelHostFixture.Field<Button>(f, "okButton").PerformClick();
             }));
             Assert.True(Shown.Contains(Strings.ERROR_NOTIFY_STATUS), "login: " + Shown);
+
+            // The share dialog's address book asks the tray program for the contacts; its reply
+            // can't be read, so the error is shown and the dialog stays.
+            host.Run(() => Addin.OnAction(C(Constants.RIBBON_SHARINGS_GROUP)), ExcelHostFixture.Drive<ConfigureOutObjectForm>(f =>
+                ExcelHostFixture.Field<Button>(f, "addressBookButton").PerformClick()));
+            Assert.True(Shown.Contains(Strings.GENERIC_NEW_ERROR) && !Shown.Contains("AddressBookForm"), "address book: " + Shown);
 
             // While activation is pending, the start shows the activation form and goes no further.
             Configurator.config.activation = true;

@@ -38,6 +38,14 @@ namespace BELLERO.Client
 			{
 				book = new AddressBookForm(this);
 			}
+			catch (Exception ex)
+			{
+				// As for the list: the address book's reply could not be read; the error is
+				// shown and this dialog stays open.
+				Logger.Error("AddressBookForm", ex);
+				Error.HandleException(ex, this);
+				return;
+			}
 			finally
 			{
 				ProgressBarHandler.CloseProgressBar();
