@@ -400,6 +400,14 @@ namespace NetOffice.ExcelApi
             {
                 foreach (var p in src.CellPositions().ToList()) src.sheet.Put(p.Key, p.Value, null);
                 App.state.ClearClipboard();
+                // A table wholly inside the cut cells moves with them.
+                foreach (var t in src.sheet.listObjects.Items.Where(t => s.Contains(t.area.R1, t.area.C1) && s.Contains(t.area.R2, t.area.C2)).ToList())
+                {
+                    src.sheet.listObjects.Items.Remove(t);
+                    t.sheet = sheet;
+                    t.area = new Area(t.area.R1 + dr, t.area.C1 + dc, t.area.R2 + dr, t.area.C2 + dc);
+                    sheet.listObjects.Items.Add(t);
+                }
             }
             for (int r = s.R1; r <= s.R2; r++)
                 for (int c = s.C1; c <= s.C2; c++)

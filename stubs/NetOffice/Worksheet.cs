@@ -412,7 +412,7 @@ namespace NetOffice.ExcelApi
 
     public class ListObject : COMObject
     {
-        internal readonly Worksheet sheet;
+        internal Worksheet sheet;
         internal Area area;
         string name;
         AutoFilter autoFilter;

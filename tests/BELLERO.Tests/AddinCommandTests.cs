@@ -100,20 +100,31 @@ namespace BELLERO.Tests
         }
 
         [Fact]
-        public void Sharing_a_selected_range_reaches_the_pipe()
+        public void Sharing_a_selected_range_table_or_chart_sheet_reaches_the_pipe()
         {
             Excel.Worksheet ws = host.Run(() => (Excel.Worksheet)host.App.Workbooks.Add().ActiveSheet);
-            host.Run(() => { ws.Cells[2, 2].Value = "north"; ws.Cells[3, 3].Value = 12.5; ws.get_Range("B2:C4").Select(); });
-
-            // The object's data is built (BuildPutData) and pushed; the tray program's pipe can't
-            // be met here, so its error is what the user sees.
-            host.Run(() => host.Addin.OnAction(C(Constants.RIBBON_VIEWS_CREATE)), ExcelHostFixture.Drive<ConfigureOutObjectForm>(f =>
+            var selections = new Action[]
             {
-                f.recipient.Text = "ann@example.com";
-                f.description.Text = "sales";
-                ExcelHostFixture.Field<System.Windows.Forms.Button>(f, "okButton").PerformClick();
-            }));
-            Assert.True(host.Shown.Any(d => d.Contains(Strings.ERROR_NOTIFY_STATUS)), "ribbon: " + string.Join(" | ", host.Shown));
+                () => { ws.Cells[2, 2].Value = "north"; ws.Cells[3, 3].Value = 12.5; ws.get_Range("B2:C4").Select(); },
+                () => { ws.ListObjects.Add(Excel.Enums.XlListObjectSourceType.xlSrcRange, ws.get_Range("E2:F3")); ws.get_Range("E2:F3").Select(); },
+                // The first activation of a chart sheet adds the add-in's hidden sheet, the
+                // second stays on the chart.
+                () => { var chart = (Excel.Chart)((Excel.Workbook)ws.Parent).Charts.Add(); chart.Activate(); },
+            };
+            foreach (Action select in selections)
+            {
+                host.Run(select);
+                // The object's data is built (BuildPutData), the workbook copy exported and both
+                // pushed; the tray program's pipe can't be met here, so its error is what the
+                // user sees.
+                host.Run(() => host.Addin.OnAction(C(Constants.RIBBON_VIEWS_CREATE)), ExcelHostFixture.Drive<ConfigureOutObjectForm>(f =>
+                {
+                    f.recipient.Text = "ann@example.com";
+                    f.description.Text = "sales";
+                    ExcelHostFixture.Field<System.Windows.Forms.Button>(f, "okButton").PerformClick();
+                }));
+                Assert.True(host.Shown.Any(d => d.Contains(Strings.ERROR_NOTIFY_STATUS)), "ribbon: " + string.Join(" | ", host.Shown));
+            }
         }
     }
 }

@@ -26,7 +26,10 @@ namespace SheetExport
                 BELLEROObj created;
                 if (chartObj != null || chartSheet != null)
                 {
-                    Worksheet chartWs = chartObj != null ? (Worksheet)chartObj.Parent : null;
+                    // A chart sheet's objects are bound to the hidden sheet that
+                    // Core.UI_SheetActivateEventHandler keeps for it.
+                    Worksheet chartWs = chartObj != null ? (Worksheet)chartObj.Parent
+                        : (Worksheet)((Workbook)chartSheet.Parent).Worksheets[StringResources.GetResourceString(4080)];
                     created = new BELLEROObj(chartWs, description, user, recipients, type, isAutomatic, null, chartObj, chartSheet);
                 }
                 else

@@ -160,15 +160,18 @@ namespace BELLERO.Client
 
         /// <summary>
         /// Creates the view on the server: the workbook copy is the template and the cell grid
-        /// the data. The object's id and server are not changed here; callers take them from the
-        /// answer.
+        /// the data (a chart has none). The object's id and server are not changed here; callers
+        /// take them from the answer.
         /// </summary>
         public static PushResponse push(BELLEROObj obj, byte[] content, ResponsePutData putData)
         {
             List<FileDescpript> optional = new List<FileDescpript>();
             optional.Add(WriteFile(TEMPLATE_FILE, Convert.ToBase64String(content), 0, FileType.OPTIONAL));
             List<FileDescpript> files = new List<FileDescpript>();
-            files.Add(WriteFile(DATA_FILE, Convert.ToBase64String(putData.buffer), 0, FileType.FULL));
+            if (putData.buffer != null)
+            {
+                files.Add(WriteFile(DATA_FILE, Convert.ToBase64String(putData.buffer), 0, FileType.FULL));
+            }
 
             PushRequest request = new PushRequest(obj.id, obj.view_server, optional, files, Configurator.config.id,
                 GetPermissions(obj), obj.description, true, JsonConvert.SerializeObject(GetMetadata(obj)), ClientType.EXCEL, obj.state);
