@@ -115,6 +115,11 @@ namespace ExcelHost
                 shownPane = ctp;
             }
             pane.Visible = visible;
+            // A modal dialog disables only the windows of its own thread on Windows; Mono disables
+            // every open form, and a dialog the add-in runs on a thread of its own (its progress
+            // form) can end without enabling them again. Excel's window stays enabled unless a
+            // dialog of its own thread is up.
+            if (!Enabled && !System.Windows.Forms.Application.OpenForms.Cast<Form>().Any(f => f != this && f.Modal && !f.InvokeRequired)) Enabled = true;
             if (++ticks % 20 == 0 && !grid.IsCurrentCellInEditMode) ShowSheet();
         }
 
