@@ -22,11 +22,7 @@ namespace BELLERO.Tests
         public AddinCommandTests(ExcelHostFixture fixture)
         {
             host = fixture;
-            Configurator.clientType = CommonUtil.ClientInstance.BELLERO;
-            Configurator.config.activation = false;
-            Configurator.config.id = "user-1";
-            Configurator.config.email = "bob@example.com";
-            Configurator.config.user_name = "bob@example.com";
+            ExcelHostFixture.SignIn();
         }
 
         private static IRibbonControl C(string id, string tag = null) { return new IRibbonControl(id, tag); }

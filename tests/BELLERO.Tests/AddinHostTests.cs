@@ -77,14 +77,10 @@ namespace BELLERO.Tests
             Panes = new ICTPFactory(null, null);
             Dialogs = new List<string>();
             Log = new log4net.Appender.MemoryAppender();
-            Configurator.clientType = CommonUtil.ClientInstance.BELLERO;
-            Configurator.config.activation = false;
+            SignIn();
             Configurator.config.firstRun = false;
             Configurator.config.fullRibbonEnabled = true;
             Configurator.config.syncAddin = false;
-            Configurator.config.id = "user-1";
-            Configurator.config.email = "bob@example.com";
-            Configurator.config.user_name = "bob@example.com";
 
             var ready = new ManualResetEvent(false);
             var thread = new Thread(() =>
@@ -160,6 +156,17 @@ namespace BELLERO.Tests
             {
                 File.Delete(status);
             }
+        }
+
+        /// <summary>The client type and the signed-in, activated user the add-in runs with here;
+        /// other test classes change the config.</summary>
+        public static void SignIn()
+        {
+            Configurator.clientType = CommonUtil.ClientInstance.BELLERO;
+            Configurator.config.activation = false;
+            Configurator.config.id = "user-1";
+            Configurator.config.email = "bob@example.com";
+            Configurator.config.user_name = "bob@example.com";
         }
 
         /// <summary>A view of three rows by two columns from row 2, shared with the signed-in user.</summary>
@@ -300,11 +307,7 @@ namespace BELLERO.Tests
         public AddinHostTests(ExcelHostFixture fixture)
         {
             host = fixture;
-            Configurator.clientType = CommonUtil.ClientInstance.BELLERO;
-            Configurator.config.activation = false;
-            Configurator.config.id = "user-1";
-            Configurator.config.user_name = "bob@example.com";
-            Configurator.config.email = "bob@example.com";
+            ExcelHostFixture.SignIn();
         }
 
         private string Shown { get { return string.Join(" | ", host.Shown); } }
