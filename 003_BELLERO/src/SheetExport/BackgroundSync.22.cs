@@ -59,7 +59,11 @@ namespace SheetExport
                 {
                     return -1;
                 }
-                CheckImportConflicts(created);
+                // The conflict check compares cell ranges; a chart has none.
+                if (created.partialType != PartialType.CHART)
+                {
+                    CheckImportConflicts(created);
+                }
 
                 ResponsePutData putData = BuildPutData(created, true);
                 byte[] content = ExportWorkbookBytes(created);
