@@ -468,7 +468,7 @@ namespace BELLERO.Tests
         [Fact]
         public void Ribbon_entries_open_their_forms_and_server_steps_report_the_pipe_error()
         {
-            NewSheet();
+            Excel.Worksheet ws = NewSheet();
             var forms = new Dictionary<string, string>
             {
                 { Constants.RIBBON_MS_PUBLISH, "PublishForm" },
@@ -481,6 +481,17 @@ namespace BELLERO.Tests
                 host.Run(() => Addin.OnAction(C(entry.Key)));
                 Assert.True(host.Shown.Any(d => d.StartsWith(entry.Value)), entry.Value + ": " + Shown);
             }
+
+            // The publish dialog publishes the selection; the push reaches the pipe and its error
+            // is shown.
+            host.Run(() => { ws.Cells[2, 2].Value = "north"; ws.get_Range("B2:C3").Select(); });
+            host.Run(() => Addin.OnAction(C(Constants.RIBBON_MS_PUBLISH)), ExcelHostFixture.Drive<PublishForm>(f =>
+            {
+                f.descriptionTextBox.Text = "sales";
+                f.termsConditionsCheckBox.Checked = true;
+                ExcelHostFixture.Field<Button>(f, "okButton").PerformClick();
+            }));
+            Assert.True(Shown.Contains(Strings.ERROR_NOTIFY_STATUS), "publish: " + Shown);
 
             // The login dialog sends its values as a ClientLogin over the pipe and shows the error.
             host.Run(() => Addin.OnAction(C(Constants.RIBBON_MS_SETTINGS)), ExcelHostFixture.Drive<ConfigureClientForm>(f =>
