@@ -473,7 +473,6 @@ namespace BELLERO.Tests
             {
                 { Constants.RIBBON_MS_PUBLISH, "PublishForm" },
                 { Constants.RIBBON_MS_SETTINGS, "ConfigureClientForm" },
-                { Constants.RIBBON_FORMS_SPREADSHEET_IMPORT_EDIT, "EditObjectForm" },
                 { Constants.RIBBON_MS_IMPORT, "ListForm" },
             };
             foreach (var entry in forms)
@@ -523,6 +522,13 @@ namespace BELLERO.Tests
             // reply's hidden prefix, fails to read the reply.
             host.Run(() => Addin.OnAction(C(Constants.RIBBON_MS_STOCK)));
             Assert.True(Shown.Contains(Strings.GENERIC_NEW_ERROR) && !Shown.Contains("SpreadSheetStockForm"), Shown);
+
+            // The edit dialog lists the shared objects with their sheet and description.
+            Share(ws, ObjType.WORKBOOK, "listed");
+            string[] listed = null;
+            host.Run(() => Addin.OnAction(C(Constants.RIBBON_FORMS_SPREADSHEET_IMPORT_EDIT)), ExcelHostFixture.Drive<EditObjectForm>(f =>
+                listed = f.importDataGrid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + " " + r.Cells[1].Value).ToArray()));
+            Assert.Contains(((Excel.Workbook)ws.Parent).Name + " / " + ws.Name + " listed", listed);
         }
 
         [Fact]
