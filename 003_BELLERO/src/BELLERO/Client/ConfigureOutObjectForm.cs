@@ -40,8 +40,8 @@ namespace BELLERO.Client
 			}
 			catch (Exception ex)
 			{
-				// As for the list: the address book's reply could not be read; the error is
-				// shown and this dialog stays open.
+				// As RibbonCommands.ShowList does: the address book's reply could not be read, so
+				// the error is shown and this dialog stays open.
 				Logger.Error("AddressBookForm", ex);
 				Error.HandleException(ex, this);
 				return;
