@@ -255,11 +255,10 @@ namespace ExcelHost
                     continue;
                 }
                 var mi = new ToolStripMenuItem(Label(item));
-                mi.Visible = Flag(item, "getVisible", "visible", true);
                 mi.Enabled = Flag(item, "getEnabled", "enabled", true);
                 mi.ToolTipText = Get(item, "getDescription") as string;
                 mi.Click += delegate { Do(() => Get(item, "onAction")); };
-                if (mi.Visible) strip.Items.Add(mi);
+                if (Flag(item, "getVisible", "visible", true)) strip.Items.Add(mi);
             }
             strip.Show(owner, new Point(0, owner.Height));
         }

@@ -413,7 +413,7 @@ namespace BELLERO.Client
             // Wait indefinitly
             try
             {
-                var result = WaitFor(dispatcherOperation);
+                var result = WaitFor(dispatcherOperation, true);
             }
             catch (Exception e)
             {
@@ -427,9 +427,10 @@ namespace BELLERO.Client
         /// <summary>
         /// DispatcherOperation.Wait. Mono's WindowsBase lacks it (NotImplementedException), so
         /// there the caller waits for the operation to complete or abort, pumping the dispatcher
-        /// when it is the dispatcher's own thread (PLAN decision 6).
+        /// when it is the dispatcher's own thread (PLAN decision 6). With untilDisabled (Dispatch), a
+        /// background thread stops waiting once dispatching is disabled; the operation's result is then null.
         /// </summary>
-        private static System.Windows.Threading.DispatcherOperationStatus WaitFor(System.Windows.Threading.DispatcherOperation operation)
+        private static System.Windows.Threading.DispatcherOperationStatus WaitFor(System.Windows.Threading.DispatcherOperation operation, bool untilDisabled)
         {
             if (Type.GetType("Mono.Runtime") == null)
             {
@@ -450,7 +451,11 @@ namespace BELLERO.Client
                     }
                     else
                     {
-                        done.WaitOne();
+                        // Core.Shutdown disables dispatching, then joins the background threads on the
+                        // dispatcher's thread, which runs nothing more (Mono's Abort is not implemented).
+                        while (!done.WaitOne(100) && !(untilDisabled && dispatchDisabled))
+                        {
+                        }
                     }
                 }
             }
@@ -473,7 +478,7 @@ namespace BELLERO.Client
             // Wait indefinitly
             try
             {
-                var result = WaitFor(dispatcherOperation);
+                var result = WaitFor(dispatcherOperation, false);
             }
             catch (Exception e)
             {

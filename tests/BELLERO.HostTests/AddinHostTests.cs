@@ -17,6 +17,8 @@ using SheetExport;
 using Xunit;
 using Excel = NetOffice.ExcelApi;
 
+[assembly: TestFramework("BELLERO.Tests.CommonTestFramework", "BELLERO.HostTests")]
+
 namespace BELLERO.Tests
 {
     /// <summary>
