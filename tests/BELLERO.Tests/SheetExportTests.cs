@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using BELLERO.Client;
 using BELLERO.Client.Common;
 using NetOffice.ExcelApi;
@@ -143,6 +145,39 @@ namespace BELLERO.Tests
             Assert.Null(CustomPropertyHelper.GetCustomPropertyValue(ws, "bellero.stock.1"));
             // A missing name is only logged.
             CustomPropertyHelper.DeleteCustomProperty(ws, "bellero.stock.1");
+        }
+    }
+
+    /// <summary>
+    /// Core.Dispatch while Core.Shutdown runs: Shutdown disables dispatching, then joins the
+    /// background threads on the dispatcher's thread, which runs nothing more.
+    /// </summary>
+    [Collection("BELLERO config")]
+    public class CoreDispatchTests
+    {
+        [Fact]
+        public void Dispatch_waiting_for_the_dispatcher_returns_null_once_dispatching_is_disabled()
+        {
+            System.Windows.Threading.Dispatcher excel = Core.dispatcher;
+            FieldInfo disabled = typeof(Core).GetField("dispatchDisabled", BindingFlags.Static | BindingFlags.NonPublic);
+            // This thread plays Excel's in Shutdown: it never runs the queued callback.
+            Core.dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            object result = "not returned";
+            var background = new Thread(() => result = Core.Dispatch(new Func<object, object>(o => "ran"), null)) { IsBackground = true };
+            try
+            {
+                background.Start();
+                Thread.Sleep(300);
+                disabled.SetValue(null, true);
+
+                Assert.True(background.Join(5000));
+                Assert.Null(result);
+            }
+            finally
+            {
+                disabled.SetValue(null, false);
+                Core.dispatcher = excel;
+            }
         }
     }
 }
