@@ -246,9 +246,9 @@ namespace ExcelHost
             foreach (XElement i in items)
             {
                 XElement item = i;
+                if (!Flag(item, "getVisible", "visible", true)) continue;
                 if (item.Name.LocalName == "menuSeparator")
                 {
-                    if (!Flag(item, "getVisible", "visible", true)) continue;
                     strip.Items.Add(new ToolStripSeparator());
                     string title = Label(item, "getTitle", "title");
                     if (title != (string)item.Attribute("id")) strip.Items.Add(new ToolStripLabel(title) { Font = new Font(SystemFonts.MenuFont, FontStyle.Bold) });
@@ -258,7 +258,7 @@ namespace ExcelHost
                 mi.Enabled = Flag(item, "getEnabled", "enabled", true);
                 mi.ToolTipText = Get(item, "getDescription") as string;
                 mi.Click += delegate { Do(() => Get(item, "onAction")); };
-                if (Flag(item, "getVisible", "visible", true)) strip.Items.Add(mi);
+                strip.Items.Add(mi);
             }
             strip.Show(owner, new Point(0, owner.Height));
         }

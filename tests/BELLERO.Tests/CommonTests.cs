@@ -12,8 +12,6 @@ using System.Windows.Forms;
 using BELLERO.Client.Common;
 using Newtonsoft.Json;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
 
 [assembly: TestFramework("BELLERO.Tests.CommonTestFramework", "BELLERO.Tests")]
 

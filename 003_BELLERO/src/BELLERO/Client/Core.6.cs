@@ -453,8 +453,9 @@ namespace BELLERO.Client
                     {
                         // Core.Shutdown disables dispatching, then joins the background threads on the
                         // dispatcher's thread, which runs nothing more (Mono's Abort is not implemented).
-                        while (!done.WaitOne(100) && !(untilDisabled && dispatchDisabled))
+                        while (!done.WaitOne(100))
                         {
+                            if (untilDisabled && dispatchDisabled) break;
                         }
                     }
                 }
