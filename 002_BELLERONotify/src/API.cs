@@ -740,6 +740,9 @@ namespace BELLERO.Notify
                 bool tst = true;
 
                 string lastConfigId = Configurator.config.id;
+                Config lastConfig = Configurator.config;
+                string lastConfigEmail = lastConfig.email;
+                HttpClient lastOrchestrator = Net.orchestrator;
 
                 try
                 {
@@ -797,6 +800,17 @@ namespace BELLERO.Notify
                 }
                 else
                 {
+                    if (tst)
+                    {
+                        Configurator.config = lastConfig;
+                        lastConfig.id = lastConfigId;
+                        lastConfig.email = lastConfigEmail;
+                        Net.orchestrator = lastOrchestrator;
+                        if (Notify.sbc != null)
+                        {
+                            Notify.sbc.Restart();
+                        }
+                    }
                     return test.id;
                 }
             }

@@ -126,6 +126,11 @@ namespace BELLERO.Tests
                 NotifyHost.WaitFor(() => host.Log.Contains("Notify - Reload Configurator"), 10000, "config reload");
                 // The login restarts the upgrader.
                 NotifyHost.WaitFor(() => upgraders().Length == 1 && upgraders()[0].Id != first, 10000, "upgrader restart");
+
+                // A test login of another account answers its id and leaves the tray on alice's.
+                string test = Newtonsoft.Json.JsonConvert.SerializeObject(new BELLERO.Client.Common.ClientLogin("http://127.0.0.1:" + host.Port + "/tspace", "", 0m, false, false, false, "", false, "bob", "bob-pw", "", 0m, "", "", new BELLERO.Client.Common.Culture(null), true));
+                Assert.Equal("u2", host.Request(Newtonsoft.Json.JsonConvert.SerializeObject(new { type = 14, body = test })));
+                Assert.Contains("\"owner\":\"u1\"", host.Request(Newtonsoft.Json.JsonConvert.SerializeObject(new { type = BELLERO.Client.Common.BELLEROGetType.AB_GET_CONTACT })));
             }
         }
     }
