@@ -112,7 +112,7 @@ namespace BELLERO.Notify
                             // Monitor.Wait releases the lock while blocked, so producers can
                             // enqueue meanwhile. Shutdown and Logout also pulse, so the queue may
                             // still be empty on wake-up.
-                            if (messageQueue.Count == 0)
+                            if (messageQueue.Count == 0 && !interrupt)
                             {
                                 Monitor.Wait(MessageQueueLocker);
 
@@ -479,14 +479,21 @@ namespace BELLERO.Notify
                     log.Error("Unknown execption", ex);
 
                     // Reports the failure to the add-in as a serialized ErrorMessage, then resets
-                    // the pipe for the next request. If writing fails here, the exception leaves
-                    // this catch.
+                    // the pipe for the next request. If writing fails here, it is logged and the
+                    // pipe is still reset.
                     if (pipeClient2Notify != null)
                     {
-                        ErrorMessage error = new ErrorMessage(ex.Message);
-                        StreamWriter writer = new StreamWriter(pipeClient2Notify);
-                        writer.AutoFlush = true;
-                        writer.WriteLine(JsonConvert.SerializeObject(error));
+                        try
+                        {
+                            ErrorMessage error = new ErrorMessage(ex.Message);
+                            StreamWriter writer = new StreamWriter(pipeClient2Notify);
+                            writer.AutoFlush = true;
+                            writer.WriteLine(JsonConvert.SerializeObject(error));
+                        }
+                        catch (Exception writeEx)
+                        {
+                            log.Error("Could not send error reply", writeEx);
+                        }
                         pipeClient2Notify.Disconnect();
                     }
                 }

@@ -247,6 +247,13 @@ namespace BELLERO.Tests
             string view = JsonConvert.SerializeObject(new { id = "no-such-view", view_server = ViewServer, metadata = (string)null });
             Assert.StartsWith(Strings.EXCEPTION_WEB_STATUS_CODE, (string)JObject.Parse(Request(new { type = BELLEROGetType.GetViewForm, body = view }))["BELLERO_ERROR"]);
             Assert.NotNull(JObject.Parse(Host.Request("not json"))["BELLERO_ERROR"]);
+            // A request pipe closed before its line: the error reply can't be written, and the tray
+            // still answers the next request.
+            using (var pipe = new System.IO.Pipes.NamedPipeClientStream(".", Path.Combine(Host.Tmp, "CoreFxPipe_PipeClient"), System.IO.Pipes.PipeDirection.InOut))
+            {
+                pipe.Connect(10000);
+            }
+            Assert.Equal("", Request(new { type = BELLEROGetType.DELETE_FILE }));
         }
 
         [Fact]
