@@ -84,9 +84,9 @@ namespace BELLERO.Notify
                 if (Method == HttpVerb.POST)
                 {
                     var encoding = new UTF8Encoding();
-                    // Encoded as ISO-8859-1, a single-byte encoding, so ContentLength equals the
-                    // character count. Characters outside that set do not survive the encoding.
-                    var bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(PostData);
+                    // Encoded as UTF-8, so ContentLength is the byte count, which may exceed the
+                    // character count.
+                    var bytes = encoding.GetBytes(PostData);
                     request.ContentLength = bytes.Length;
 
                     using (var writeStream = request.GetRequestStream())
