@@ -318,7 +318,7 @@ namespace BELLERO.Notify
             if (isFirstTimeStartup || (statusDelegate != null && isConnected != state))
             {
                 isConnected = state;
-                statusDelegate(state);
+                statusDelegate?.Invoke(state);
             }
             isFirstTimeStartup = false;
         }
