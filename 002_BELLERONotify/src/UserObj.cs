@@ -79,7 +79,7 @@ namespace BELLERO.Notify
                 {
                     if (id == temp.id || this.id.Equals(temp.id))//both null or equal)
                     {
-                        if (primary_email.email == temp.primary_email.email || primary_email.email.Equals(temp.primary_email.email))
+                        if (string.Equals(primary_email?.email, temp.primary_email?.email))
                         {
                             if (ldap_username == temp.ldap_username || ldap_username.Equals(temp.ldap_username))
                             {
