@@ -80,7 +80,7 @@ namespace BELLERO.Client
             try
             {
                 //nur die Email Adressen aus der gewaehlten Zeile selektieren 
-                var regex = new Regex(@"[@a-zA-Z0-9._%-]+@[@a-zA-Z0-9.-]+\.[a-zA-Z]+");
+                var regex = new Regex(@"[@a-zA-Z0-9._%+-]+@[@a-zA-Z0-9.-]+\.[a-zA-Z]+");
 
                 //Liste der gefundenen Email Adressen 
                 var matches = regex.Matches(richTextBox1.Text);
@@ -320,7 +320,7 @@ namespace BELLERO.Client
                     string inputList = listBox1.SelectedItem.ToString();
 
                     //aufteilen des strings falls es sich um eine Gruppe handelt 
-                    var regex = new Regex(@"(\/\_+\w*\_+\/) ([\w\s]*)\s +\/\_+", RegexOptions.IgnoreCase);
+                    var regex = new Regex(@"(\/\_+\w*\_+\/) +([\w\s]*)\s +\/\_+", RegexOptions.IgnoreCase);
                     // Group names made of characters other than letters, digits, '_' or whitespace
                     // do not match. Such a line falls through to the plain branch.
                     var matches = regex.Match(inputList);
