@@ -115,6 +115,14 @@ namespace BELLERO.Tests
         }
 
         [Fact]
+        public void Recipients_get_their_permissions_when_there_is_no_sender()
+        {
+            BELLEROObj obj = new BELLEROObj(ws, "shared", null, "Bob@Example.com; ", 3, 2, ObjType.Standalone, false, 4, 5, "127.0.0.1", false, null, true);
+
+            Assert.Equal("bob@example.com", Assert.Single(obj.usersPermissionObj).userPermission.mail);
+        }
+
+        [Fact]
         public void Save_of_a_changed_object_needs_overwrite_and_then_keeps_one_property()
         {
             BELLEROObj obj = NewObject("report");

@@ -396,6 +396,7 @@ namespace BELLERO.Client
 
             if (recipientStr != null)
             {
+                string senderMail = (sender != null && sender.primary_email != null && sender.primary_email.email != null) ? sender.primary_email.email.ToLower() : null;
                 // Recipients may be separated by spaces, commas or semicolons. Empty tokens are
                 // skipped, and addresses are trimmed and lowercased before comparison.
                 foreach (string valueStr in recipientStr.Split(new char[] { ' ', ',', ';' }))
@@ -409,7 +410,7 @@ namespace BELLERO.Client
                             case ObjType.WorkSheet:
                                 // Except for forms, a recipient equal to the sender is skipped,
                                 // because the sender already has an entry.
-                                if (valueStr.Trim().ToLower() != sender.primary_email.email.ToLower())
+                                if (valueStr.Trim().ToLower() != senderMail)
                                 {
                                     userPermObj = new UserPermissionObj(new UserBase(null, null, null, valueStr.Trim().ToLower(), null), new UserPermissionWs(valueStr.Trim().ToLower(), ViewPermissionType.OVERLAY));
                                 }
@@ -417,7 +418,7 @@ namespace BELLERO.Client
                             case ObjType.Form:
                                 // For a form, a recipient who is the sender replaces the sender's
                                 // OVERLAY entry with a WRITE entry.
-                                if (valueStr.Trim().ToLower() == sender.primary_email.email.ToLower())
+                                if (valueStr.Trim().ToLower() == senderMail)
                                 {
                                     this.usersPermissionObj.Remove(sender_usersPermissionObj);
                                 }
@@ -425,13 +426,13 @@ namespace BELLERO.Client
                                 break;
                             case ObjType.BELLEROTable:
 							case ObjType.BELLEROCoedit:
-                                if (valueStr.Trim().ToLower() != sender.primary_email.email.ToLower())
+                                if (valueStr.Trim().ToLower() != senderMail)
                                 {
                                     userPermObj = new UserPermissionObj(new UserBase(null, null, null, valueStr.Trim().ToLower(), null), new UserPermissionWs(valueStr.Trim().ToLower(), ViewPermissionType.WRITE));
                                 }
                                 break;
                             case ObjType.Reference:
-                                if (valueStr.Trim().ToLower() != sender.primary_email.email.ToLower())
+                                if (valueStr.Trim().ToLower() != senderMail)
                                 {
                                     userPermObj = new UserPermissionObj(new UserBase(null, null, null, valueStr.Trim().ToLower(), null), new UserPermissionWs(valueStr.Trim().ToLower(), ViewPermissionType.OVERLAY));
                                 }
@@ -557,6 +558,7 @@ namespace BELLERO.Client
             }
 
             Boolean allowOverlayToOwner = false;
+            string senderMail = (sender != null && sender.primary_email != null && sender.primary_email.email != null) ? sender.primary_email.email.ToLower() : null;
 
             if (recipientStr != null)
             {
@@ -569,7 +571,7 @@ namespace BELLERO.Client
                         switch (type)
                         {
                             case ObjType.WorkSheet:
-                                if (valueStr.Trim().ToLower() != sender.primary_email.email.ToLower())
+                                if (valueStr.Trim().ToLower() != senderMail)
                                 {
                                     userPermObj = new UserPermissionObj(new UserBase(null, null, null, valueStr.Trim().ToLower(), null), new UserPermissionWs(valueStr.Trim().ToLower(), ViewPermissionType.OVERLAY));
                                 }
@@ -583,7 +585,7 @@ namespace BELLERO.Client
                                 
                                 break;
                             case ObjType.Form:
-                                if (valueStr.Trim().ToLower() == sender.primary_email.email.ToLower())
+                                if (valueStr.Trim().ToLower() == senderMail)
                                 {
                                     this.usersPermissionObj.Remove(sender_usersPermissionObj);
                                 }
@@ -591,13 +593,13 @@ namespace BELLERO.Client
                                 break;
                             case ObjType.BELLEROTable:
 							case ObjType.BELLEROCoedit:
-                                if (valueStr.Trim().ToLower() != sender.primary_email.email.ToLower())
+                                if (valueStr.Trim().ToLower() != senderMail)
                                 {
                                     userPermObj = new UserPermissionObj(new UserBase(null, null, null, valueStr.Trim().ToLower(), null), new UserPermissionWs(valueStr.Trim().ToLower(), ViewPermissionType.WRITE));
                                 }
                                 break;
                             case ObjType.Reference:
-                                if (valueStr.Trim().ToLower() != sender.primary_email.email.ToLower())
+                                if (valueStr.Trim().ToLower() != senderMail)
                                 {
                                     userPermObj = new UserPermissionObj(new UserBase(null, null, null, valueStr.Trim().ToLower(), null), new UserPermissionWs(valueStr.Trim().ToLower(), ViewPermissionType.OVERLAY));
                                 }
@@ -619,7 +621,7 @@ namespace BELLERO.Client
                 {
                     if (Configurator.config.email != null)
                     {
-                        if (Configurator.config.email.ToLower() != sender.primary_email.email.ToLower())
+                        if (Configurator.config.email.ToLower() != senderMail)
                         { 
                             UserPermissionObj owner_usersPermissionObj = new UserPermissionObj(new UserBase(null, null, null, Configurator.config.email.ToLower(), null), new UserPermissionWs(Configurator.config.email.ToLower(), ViewPermissionType.OVERLAY));
                             this.usersPermissionObj.Add(owner_usersPermissionObj);
@@ -1373,7 +1375,7 @@ namespace BELLERO.Client
         {
             foreach (BELLEROObj o in BELLEROObjList)
             {
-                if ( o.ws.Parent == wb)
+                if ( ((NetOffice.ExcelApi.Workbook)o.ws.Parent).FullName == wb.FullName)
                 {
                     o.Save(true);
                 }
@@ -1398,7 +1400,7 @@ namespace BELLERO.Client
             {
                 BELLEROObj o = BELLEROObjList[i - 1];
 
-                if (o.ws.Parent == wb)
+                if (((NetOffice.ExcelApi.Workbook)o.ws.Parent).FullName == wb.FullName)
                 {
                     // The object is written to the sheet property before it leaves memory, so the
                     // workbook keeps its latest metadata when it closes.
@@ -1416,7 +1418,7 @@ namespace BELLERO.Client
             {
                 BELLEROObj o = BELLEROObjList[i - 1];
 
-                if (o.ws.Parent == wb)
+                if (((NetOffice.ExcelApi.Workbook)o.ws.Parent).FullName == wb.FullName)
                 {
                     lock (Core.memoryDelta)
                     {
