@@ -818,9 +818,9 @@ namespace BELLERO.Client
 
                     //Update nodes on syncTreeView
                     var indexWorkbookNode = belleroTaskPane.syncTreeView.Nodes.IndexOfKey(((Workbook)obj.ws.Parent).Name);
-                    TreeNode parent = belleroTaskPane.syncTreeView.Nodes[indexWorkbookNode];
+                    TreeNode parent = indexWorkbookNode >= 0 ? belleroTaskPane.syncTreeView.Nodes[indexWorkbookNode] : null;
                     if(parent != null){
-                        TreeNode child = parent.Nodes[parent.Nodes.IndexOfKey(obj.localId)];
+                        TreeNode child = parent.Nodes[obj.localId];
                         if (child != null) {
                                 parent.Nodes.RemoveByKey(child.Name);
                                 // GetNodeCount(true) counts all descendants, so an empty workbook
@@ -1849,12 +1849,12 @@ namespace BELLERO.Client
         public void updateSelectedNodeSyncTreeView(String selectedBookName, String selectedViewLocalId, Int32 selectedViewVersionIndex) {
             TreeView treeView = belleroTaskPane.syncTreeView;
             Boolean bookFound = false;
-            for (Int32 i = 0; i < treeView.Nodes.Count || !bookFound; i++) {
+            for (Int32 i = 0; i < treeView.Nodes.Count && !bookFound; i++) {
                 TreeNode nodeWorkbook = treeView.Nodes[i];
                 if (nodeWorkbook.Name.Equals(selectedBookName)) {
                     bookFound = true;
                     Boolean viewFound = false;
-                    for (Int32 j = 0; j < nodeWorkbook.Nodes.Count || !viewFound; j++) {
+                    for (Int32 j = 0; j < nodeWorkbook.Nodes.Count && !viewFound; j++) {
                         TreeNode nodeViewSheet = nodeWorkbook.Nodes[j];
                         if (nodeViewSheet.Name.Equals(selectedViewLocalId)) {
                             viewFound = true;
