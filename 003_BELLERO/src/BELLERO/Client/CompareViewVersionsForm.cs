@@ -136,6 +136,8 @@ namespace BELLERO.Client
             {
                 Logger.Error("Compare view versions error", ex);
 
+                this.Enabled = true;
+
                 CustomMessageBox msgBox = new CustomMessageBox(Strings.DIFF_ERROR,
                         Strings.MSGBOX_TITLE, MessageBoxButtons.OK, SystemIcons.Error.ToBitmap(), false);
                 DialogResult res = msgBox.ShowDialog();
