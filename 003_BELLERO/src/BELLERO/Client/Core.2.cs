@@ -71,7 +71,7 @@ namespace BELLERO.Client
 
                 permissionObjList = new List<BELLEROObj>();
                 needUpdateList = new List<BELLEROObj>();
-                foreach (BELLEROObj belleroObj in belleroObjListInternalCopy)
+                foreach (BELLEROObj belleroObj in belleroObjListInternalCopy ?? new List<BELLEROObj>())
                 {
                     if (belleroObj.ws == sheet && belleroObj.type != Common.ObjType.SHEET)
                     {
