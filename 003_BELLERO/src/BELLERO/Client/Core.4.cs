@@ -77,8 +77,8 @@ namespace BELLERO.Client {
                                 case ObjType.COEDIT:
                                 case ObjType.READONLYCOEDIT:
                                     // A full-sheet region, or one whose rows is -1, is matched
-                                    // against the whole grid up to rows2007 by cols2007. Other
-                                    // types leave wholeObjRange null.
+                                    // against the whole grid up to rows2007 by cols2007. XLSM
+                                    // regions use their real range, other types leave wholeObjRange null.
                                     if (ad.partialType == PartialType.FULL_SHEET || ad.rows == -1) {
                                         wholeObjRange = ad.ws.get_Range(ad.ws.Cells[1, 1], ad.ws.Cells[rows2007, cols2007]);
                                     } else {
@@ -88,10 +88,13 @@ namespace BELLERO.Client {
                                         wholeObjRange = ad.ws.get_Range(ad.ws.Cells[ad.firstRow, ad.firstCol], ad.ws.Cells[ad.firstRow + ad.rows - 1, ad.firstCol + ad.cols - 1]);
                                     }
                                     break;
+                                case ObjType.XLSM:
+                                    wholeObjRange = ad.realRange.ToRange(ad.ws.GetWorksheet());
+                                    break;
                             }
                             // A non-null intersection means the clicked range touches this region.
                             // A selection touching several regions yields several popups.
-                            Range innerRange = (ws as Worksheet).Application.Intersect(target, wholeObjRange);
+                            Range innerRange = wholeObjRange != null ? (ws as Worksheet).Application.Intersect(target, wholeObjRange) : null;
                             if (wholeObjRange != null) {
                                 wholeObjRange.Dispose();
                             }
