@@ -619,7 +619,7 @@ namespace BELLERO.Client
             String contactListString = SheetExport.PipeBridge.SendRequest(BELLERO.Client.Common.BELLEROGetType.AB_GET_CONTACT, "");
             // A reply carrying the error prefix is handed to DeserializeException before any
             // parsing.
-            if (contactListString.StartsWith(SheetExport.StringResources.GetResourceString(11327)))
+            if (contactListString != null && contactListString.StartsWith(SheetExport.StringResources.GetResourceString(11327)))
             {
                 BELLERO.Client.Common.Error.DeserializeException(contactListString);
             }
@@ -647,7 +647,7 @@ namespace BELLERO.Client
             Logger.Info(SheetExport.StringResources.GetResourceString(25704));
             String groups = SheetExport.PipeBridge.SendRequest(BELLERO.Client.Common.BELLEROGetType.AB_GET_GROUPS, "");
             // Error replies are handled the same way as in getAddressBook.
-            if (groups.StartsWith(SheetExport.StringResources.GetResourceString(11327)))
+            if (groups != null && groups.StartsWith(SheetExport.StringResources.GetResourceString(11327)))
             {
                 BELLERO.Client.Common.Error.DeserializeException(groups);
             }
