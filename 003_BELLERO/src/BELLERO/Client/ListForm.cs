@@ -307,8 +307,8 @@ namespace BELLERO.Client {
           switch (obj.type) {
             case ObjType.WORKBOOK:
               // Zero or one checked item takes the single-import path. The permission question is
-              // asked about the highlighted row. The checked item, if any, replaces obj only
-              // afterwards.
+              // asked about the highlighted row. The checked item, if any, takes the answer too
+              // and replaces obj only afterwards.
               if (list_obj.Count <= 1) {
                 if (obj.getRealPermission() == ViewPermissionType.CAN_IMPORT && (obj.rows != 0 || obj.cols != 0)) {
                   CustomMessageBox msgBox;
@@ -323,9 +323,15 @@ namespace BELLERO.Client {
                   // import before any object is changed further.
                   if (msgBox.dialog == DialogResult.Yes) {
                     obj.readOnlyMode = false;
+                    if (list_obj.Count == 1) {
+                      list_obj[0].readOnlyMode = false;
+                    }
                   }
                   else if (msgBox.dialog == DialogResult.No) {
                     obj.readOnlyMode = true;
+                    if (list_obj.Count == 1) {
+                      list_obj[0].readOnlyMode = true;
+                    }
                   }
                   else if (msgBox.dialog == DialogResult.Cancel) {
                     msgBox.Dispose();
