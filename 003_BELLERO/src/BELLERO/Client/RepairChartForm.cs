@@ -67,9 +67,9 @@ namespace BELLERO.Client
 							// moved in front of it and so takes that index. For example, if sheet
 							// 1 is very hidden and sheet 2 is visible, the moved sheet becomes
 							// sheet 2.
-							for (indexNotHidden = 1; indexNotHidden <= workbook.Sheets.Count; indexNotHidden++)
+							for (indexNotHidden = 1; indexNotHidden <= workbook.Worksheets.Count; indexNotHidden++)
 							{
-								notHiddenWs = (NetOffice.ExcelApi.Worksheet)workbook.Sheets[indexNotHidden];
+								notHiddenWs = (NetOffice.ExcelApi.Worksheet)workbook.Worksheets[indexNotHidden];
 								if (notHiddenWs.Visible != XlSheetVisibility.xlSheetVeryHidden)
 								{
 									break;
@@ -81,7 +81,7 @@ namespace BELLERO.Client
 							// The moved sheet is read back by position and its name stored,
 							// because Excel may rename a sheet whose name clashes in the
 							// destination.
-							wsArg2 = (NetOffice.ExcelApi.Worksheet)workbook.Sheets[indexNotHidden];
+							wsArg2 = (NetOffice.ExcelApi.Worksheet)workbook.Worksheets[indexNotHidden];
 							wsArg2.Visible = XlSheetVisibility.xlSheetVeryHidden;
 							repairObj.chartDataSheetName = wsArg2.Name;
 						}
