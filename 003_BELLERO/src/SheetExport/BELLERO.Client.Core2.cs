@@ -374,7 +374,7 @@ namespace SheetExport
                 }
                 else
                 {
-                    using (IEnumerator<ListObject> enumerator = sourceSheet.ListObjects.GetEnumerator())
+                    using (IEnumerator<ListObject> enumerator = sourceSheet.ListObjects.ToList<ListObject>().GetEnumerator())
                     {
                         while (enumerator.MoveNext())
                         {
