@@ -145,6 +145,12 @@ namespace SheetExport
                                         range.Dispose();
                                     }
                                     target.Formula = values;
+                                    object[,] written = (object[,])target.Formula;
+                                    obj.hash = CommonUtil.getMd5Hash(SerializeGrid(written));
+                                    if (isForInterval)
+                                    {
+                                        SyncSheetObjects();
+                                    }
                                 }
                                 else
                                 {
@@ -515,7 +521,7 @@ namespace SheetExport
                                 if (surplus != null)
                                 {
                                     NetOffice.ExcelApi.Range insertFirst = cells[(object)(tableRows.Count + 1), (object)1];
-                                    NetOffice.ExcelApi.Range insertLast = cells[(object)(tableRows.Count + ((tableRows.Count - rowCount) + (obj.has_headers ? 0 : 1))), (object)tableColumns.Count];
+                                    NetOffice.ExcelApi.Range insertLast = cells[(object)(tableRows.Count + ((tableRows.Count - rowCount) - (obj.has_headers ? 0 : 1))), (object)tableColumns.Count];
                                     NetOffice.ExcelApi.Range insertArea = (obj.ws as NetOffice.ExcelApi._Worksheet).Range((object)insertFirst, (object)insertLast);
                                     insertArea.Insert((object)NetOffice.ExcelApi.Enums.XlInsertShiftDirection.xlShiftDown);
                                     surplus.Delete();
