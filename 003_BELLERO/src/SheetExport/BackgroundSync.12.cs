@@ -102,8 +102,8 @@ namespace SheetExport {
                     throw new Exception("[*10006]: Wrong incremental range format on ");
                 }
 
-                int incrementalRow = Convert.ToInt32(matchA1.Groups[1].Value);
-                int incrementalColumn = Convert.ToInt32(matchA1.Groups[2].Value);
+                int incrementalRow = Convert.ToInt32(matchA1.Groups[2].Value);
+                int incrementalColumn = (int)FormulaReferenceShifter.ConvertAlphaColumnIndexToNumber(matchA1.Groups[1].Value);
                 int incrementalRows, incrementalCols;
 
                 // A single cell gives an area one row by one column.
@@ -118,8 +118,8 @@ namespace SheetExport {
                     }
 
                     // Sizes are inclusive, end minus start plus one: a span from 2 to 4 gives 3.
-                    incrementalRows = Convert.ToInt32(matchA2.Groups[1].Value) - incrementalRow + 1;
-                    incrementalCols = Convert.ToInt32(matchA2.Groups[2].Value) - incrementalColumn + 1;
+                    incrementalRows = Convert.ToInt32(matchA2.Groups[2].Value) - incrementalRow + 1;
+                    incrementalCols = (int)FormulaReferenceShifter.ConvertAlphaColumnIndexToNumber(matchA2.Groups[1].Value) - incrementalColumn + 1;
                 }
 
                 ret.Add(new CellArea(incrementalRow, incrementalColumn, incrementalRows, incrementalCols));
@@ -324,11 +324,12 @@ namespace SheetExport {
 
             for (int i = 1; i <= changedBuffer.GetLength(0); i++) {
                 for (int j = 1; j <= changedBuffer.GetLength(1); j++) {
-                    if (changedBuffer[i, j].Equals(originalBuffer[i, j])) {
+                    object originalValue = (i <= originalBuffer.GetLength(0) && j <= originalBuffer.GetLength(1)) ? originalBuffer[i, j] : null;
+                    if (object.Equals(changedBuffer[i, j], originalValue)) {
                         diffBuffer[i, j] = "NO_CHANGE";
                     }
                     else {
-                        diffBuffer[i, j] = originalBuffer[i, j];
+                        diffBuffer[i, j] = originalValue;
                     }
                 }
             }

@@ -70,7 +70,7 @@ namespace SheetExport
         /// and "XFD" = 24*676 + 6*26 + 4 = 16384. Only A to Z give the digits 1 to 26, and an empty
         /// string gives 0.
         /// </summary>
-        private static double ConvertAlphaColumnIndexToNumber(string strAlphaColumnIndex)
+        internal static double ConvertAlphaColumnIndexToNumber(string strAlphaColumnIndex)
         {
             double rslt = 0;
 
