@@ -3,6 +3,7 @@ namespace SheetExport
 	using System;
 	using System.Collections.Generic;
 	using System.Drawing;
+	using System.Linq;
 	using System.Net;
 	using System.Threading;
 	using System.Windows.Forms;
@@ -31,10 +32,11 @@ namespace SheetExport
 				try
 				{
 					UnprotectSheetOnDispatcher(belleRoObj);
+					Dictionary<string, Table> tableToUpdate = null;
+					PullResponse pullResponse = null;
 					try
 					{
-						PullResponse pullResponse = API.pull(belleRoObj, storeData: true, traceChanges: true);
-						Dictionary<string, Table> tableToUpdate = null;
+						pullResponse = API.pull(belleRoObj, storeData: true, traceChanges: true);
 						if (belleRoObj.partialType == PartialType.FULL_SHEET)
 						{
 							tableToUpdate = new Dictionary<string, Table>();
@@ -45,7 +47,9 @@ namespace SheetExport
 						{
 							// RestoreTables runs before the result check, so tables moved to other
 							// sheets are put back even when PullSheetData reports failure.
-							RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
+							Dictionary<string, Table> tablesToRestore = tableToUpdate;
+							tableToUpdate = null;
+							RestoreTables(belleRoObj, tablesToRestore, pullResponse, backup: true);
 						}
 						// Here any nonzero result counts as an error, while the per-sheet
 						// refreshes treat only -1 as one.
@@ -59,6 +63,10 @@ namespace SheetExport
 					}
 					catch (Exception ex2)
 					{
+						if (tableToUpdate != null)
+						{
+							RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
+						}
 						// These three statuses are handled the same way: the view goes through
 						// HandleDeletedView and the loop moves on to the next view. The finally
 						// block still re-protects the sheet.
@@ -116,10 +124,11 @@ namespace SheetExport
 					try
 					{
 						UnprotectSheetOnDispatcher(belleRoObj);
+						Dictionary<string, Table> tableToUpdate = null;
+						PullResponse pullResponse = null;
 						try
 						{
-							PullResponse pullResponse = API.pull(belleRoObj, storeData: true, traceChanges: true);
-							Dictionary<string, Table> tableToUpdate = null;
+							pullResponse = API.pull(belleRoObj, storeData: true, traceChanges: true);
 							if (belleRoObj.partialType == PartialType.FULL_SHEET)
 							{
 								tableToUpdate = new Dictionary<string, Table>();
@@ -128,7 +137,9 @@ namespace SheetExport
 							int num2 = PullSheetData(belleRoObj, pullResponse, false, tableToUpdate, true, true);
 							if (belleRoObj.partialType == PartialType.FULL_SHEET)
 							{
-								RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
+								Dictionary<string, Table> tablesToRestore = tableToUpdate;
+								tableToUpdate = null;
+								RestoreTables(belleRoObj, tablesToRestore, pullResponse, backup: true);
 							}
 							// Only -1 is fatal. Other nonzero results still queue the follow-up
 							// action but leave the sequence number unchanged.
@@ -149,6 +160,10 @@ namespace SheetExport
 						}
 						catch (Exception ex2)
 						{
+							if (tableToUpdate != null)
+							{
+								RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
+							}
 							// The error icon is shown for every failure except a 462 protocol
 							// error, which is skipped silently below.
 							if (Core.is2007 && Addin.myUserControl != null && (!(ex2 is WebException) || ((WebException)ex2).Status != WebExceptionStatus.ProtocolError || ((HttpWebResponse)((WebException)ex2).Response).StatusCode != (HttpStatusCode)462))
@@ -202,6 +217,7 @@ namespace SheetExport
 				foreach (BELLEROObj belleRoObj in BELLEROObj.GetWsObjListInternal(ws))
 				{
 					Dictionary<string, Table> tableToUpdate = null;
+					PullResponse pullResponse = null;
 					List<NamedReference> list = new List<NamedReference>();
 					List<NamedReference> list2 = new List<NamedReference>();
 					bool flag = true;
@@ -242,7 +258,7 @@ namespace SheetExport
 							range.Select();
 							return -1;
 						}
-						PullResponse pullResponse = API.pull(belleRoObj, storeData: true, traceChanges: true);
+						pullResponse = API.pull(belleRoObj, storeData: true, traceChanges: true);
 						if (belleRoObj.partialType == PartialType.FULL_SHEET)
 						{
 							tableToUpdate = new Dictionary<string, Table>();
@@ -275,7 +291,9 @@ namespace SheetExport
 						int num2 = PullSheetData(belleRoObj, pullResponse, false, tableToUpdate, true, true);
 						if (belleRoObj.partialType == PartialType.FULL_SHEET)
 						{
-							RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
+							Dictionary<string, Table> tablesToRestore = tableToUpdate;
+							tableToUpdate = null;
+							RestoreTables(belleRoObj, tablesToRestore, pullResponse, backup: true);
 						}
 						ApplyOnDispatcherThread(belleRoObj, list, list2, flag, true);
 						if (num2 == -1)
@@ -295,6 +313,10 @@ namespace SheetExport
 					}
 					catch (Exception ex2)
 					{
+						if (tableToUpdate != null)
+						{
+							RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
+						}
 						if (Core.is2007 && Addin.myUserControl != null && (!(ex2 is WebException) || ((WebException)ex2).Status != WebExceptionStatus.ProtocolError || ((HttpWebResponse)((WebException)ex2).Response).StatusCode != (HttpStatusCode)462))
 						{
 							SetIconState(belleRoObj, StringResources.GetResourceString(31305), false);
@@ -363,7 +385,7 @@ namespace SheetExport
 				}
 				Core.DisableAllExcelAnimations();
 				DeleteNonDropDownShapes(so, autoresize);
-				foreach (ListObject item in ((_Worksheet)so.ws).ListObjects)
+				foreach (ListObject item in ((_Worksheet)so.ws).ListObjects.ToList<ListObject>())
 				{
 					// One new sheet is added per table, and the table is cut onto it below.
 					Worksheet worksheet = (Worksheet)((_Workbook)((_Worksheet)so.ws).Parent).Worksheets.Add();
