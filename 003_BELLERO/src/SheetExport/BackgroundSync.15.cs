@@ -268,6 +268,8 @@ namespace SheetExport
                 // The highlight state is captured before clearing, so finally can restore it on
                 // every exit, including early returns and rethrows.
                 bool activeAfterpull = BELLERO.Client.Addin.is_highlighted;
+                BELLERO.Client.PullResponse pull = null;
+                Dictionary<string, BELLERO.Client.Table> linkedTables = null;
                 try
                 {
                     if (BELLERO.Client.Addin.is_highlighted)
@@ -291,9 +293,6 @@ namespace SheetExport
                         object oSelected = resizedRange.Select();
                         return -1;
                     }
-
-                    BELLERO.Client.PullResponse pull = null;
-                    Dictionary<string, BELLERO.Client.Table> linkedTables = null;
 
                     List<NamedReference> fullSheetHiddenNameListToBeCreated = new List<NamedReference>();
                     List<NamedReference> fullSheetHiddenNameListToBeDeleted = new List<NamedReference>();
@@ -322,11 +321,11 @@ namespace SheetExport
                         {
                             // Downloaded files are told apart by suffix; the gzipped metadata
                             // variant is accepted too.
-                            if (downloadedFile.Substring(downloadedFile.Length - 12).Equals("metadata.xml") || downloadedFile.Substring(downloadedFile.Length - 13).Equals("metadata.xml.gz"))
+                            if (downloadedFile.Substring(downloadedFile.Length - 12).Equals("metadata.xml") || downloadedFile.EndsWith("metadata.xml.gz"))
                             {
                                 metadata_path = downloadedFile;
                             }
-                            if (downloadedFile.Substring(downloadedFile.Length - 13).Equals("hsl.zlib.gz"))
+                            if (downloadedFile.EndsWith("hsl.zlib.gz"))
                             {
                                 hidenSheetsListZlib_path = downloadedFile;
                             }
@@ -357,7 +356,9 @@ namespace SheetExport
                     int res = PullSheetData(obj, pull, false, linkedTables, setFocus, true);
                     if (obj.partialType == BELLERO.Client.PartialType.FULL_SHEET)
                     {
-                        RestoreTables(obj, linkedTables, pull, setFocus);
+                        Dictionary<string, BELLERO.Client.Table> tablesToRestore = linkedTables;
+                        linkedTables = null;
+                        RestoreTables(obj, tablesToRestore, pull, setFocus);
                     }
 
 
@@ -383,6 +384,10 @@ namespace SheetExport
                 }
                 catch (Exception ex)
                 {
+                    if (linkedTables != null && pull != null)
+                    {
+                        RestoreTables(obj, linkedTables, pull, setFocus);
+                    }
                     if (BELLERO.Client.Core.is2007 && BELLERO.Client.Addin.myUserControl != null)
                     {
                         // A 462 response leaves the status icon as it was; any other failure sets
