@@ -308,6 +308,9 @@ namespace SheetExport {
 								target);
 							if (range4 == null || range4.Count != target.Count) {
 								Logger.Info(StringResources.GetResourceString(55518));
+								CurrentSyncMode =
+									MoveState.Success;
+								PendingItems = new List<ClipboardItem>();
 								var customMessageBox3 = new CustomMessageBox(Strings.MODIFY_LOCKED_FORM_ERROR, Strings.ERROR_MSG_TITLE,
 									MessageBoxButtons.OK,
 									SystemIcons.Error.ToBitmap(), false);
@@ -331,6 +334,9 @@ namespace SheetExport {
 						if (belleRoObj2.partialType == PartialType.FULL_SHEET) {
 							if (belleRoObj2.getPermission() == ViewPermissionType.PERMISSION_TYPE_VIEW) {
 								Logger.Info(StringResources.GetResourceString(55662));
+								CurrentSyncMode =
+									MoveState.Success;
+								PendingItems = new List<ClipboardItem>();
 								var customMessageBox4 = new CustomMessageBox(Strings.MODIFY_IMPORTED_ERROR, Strings.ERROR_MSG_TITLE,
 									MessageBoxButtons.OK,
 									SystemIcons.Error.ToBitmap(), false);
