@@ -142,10 +142,10 @@ namespace SheetExport
                 // If either range is null, nothing is sent and an empty string is returned.
                 if (rangeAfter != null && rangeBefore != null)
                 {
-                    // A single-cell range yields a scalar rather than an array, so the cast throws
-                    // and the method returns an empty string.
-                    var valuesAfter = (object[,])rangeAfter.Value2;                    
-                    var valuesBefore = (object[,])rangeBefore.Value2;
+                    // A single-cell range yields a scalar rather than an array, so it is wrapped
+                    // as a 1-based 1x1 array.
+                    var valuesAfter = AsValueArray(rangeAfter.Value2);                    
+                    var valuesBefore = AsValueArray(rangeBefore.Value2);
                     var userNames = new object[1, 1];
                     userNames[0, 0] = userName;
                     object[,] afterCopy = new object[valuesAfter.GetLength(0), valuesAfter.GetLength(1)];
@@ -168,7 +168,21 @@ namespace SheetExport
                 }
                 return string.Empty;
             }
-            catch { return string.Empty; }
+            catch (Exception ex)
+            {
+                Logger.Error("Failed to serialize or send range change", ex);
+                return string.Empty;
+            }
+        }
+
+        private static object[,] AsValueArray(object value)
+        {
+            var values = value as object[,];
+            if (values != null)
+                return values;
+            values = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+            values[1, 1] = value;
+            return values;
         }
 
         public static void SetDocumentProperties(NetOffice.OfficeApi.DocumentProperties properties, Workbook workbook)
