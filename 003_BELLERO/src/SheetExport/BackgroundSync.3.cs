@@ -16,13 +16,14 @@ namespace SheetExport
         /// </summary>
         public static int SynchronizeObject(BELLERO.Client.BELLEROObj obj)
             {
+Dictionary<string, Table> tables = null;
+PullResponse restoreResponse = null;
 try {
 Logger.Info(@"Subscribing object [" + obj.id);
 if (ValidateRangeExport(obj, null, false, 0) == - 1)
 {
         return - 1;}
 string inner = null;
-Dictionary<string, Table> tables = null;
 List<NamedReference> itemsToHideFormulaAndFormatting = new List<NamedReference>();
 List<NamedReference> itemsToRemoveObjects = new List<NamedReference>();
 bool itemsAreLocked = true;
@@ -42,6 +43,7 @@ switch (obj.type) {
 			idPushFilters = f;
 			}
 		}
+		if(obj.partialType == PartialType.FULL_SHEET) restoreResponse = r0;
 		// ProcessSheetUpdate fills tables before SyncTables and PullSheetData read it.
 		ProcessSheetUpdate(obj, idPush, tables, ref itemsToHideFormulaAndFormatting, ref itemsToRemoveObjects, ref itemsAreLocked, true, true, true);
 		if (idPushFilters != null)SyncTables(obj, tables, idPushFilters);
@@ -50,9 +52,11 @@ switch (obj.type) {
 		if ((obj.ws).ListObjects.Count > 0) {
 			var exactInterval = obj.GetRange();
 			foreach(var l in (obj.ws).ListObjects) {
-			// Interval already covered when an existing list object's address string contains the
-			// interval's address. Then no list object is created.
-			if(((ListObject)l).Range.Address.Contains(((Excel.Range)exactInterval).Address)) {
+			// Interval already covered when an existing list object's range encloses the
+			// interval. Then no list object is created.
+			var lr = ((ListObject)l).Range;
+			var ir = (Excel.Range)exactInterval;
+			if(lr.Row <= ir.Row && lr.Column <= ir.Column && lr.Row + lr.Rows.Count >= ir.Row + ir.Rows.Count && lr.Column + lr.Columns.Count >= ir.Column + ir.Columns.Count) {
 			found = true;
 			break;
 			}
@@ -99,6 +103,7 @@ switch (obj.type) {
 		} }
 
 		var result = PullSheetData(obj, r0, true, tables, true, true);
+		restoreResponse = null;
 		if(obj.partialType == PartialType.FULL_SHEET)
 			RestoreTables(obj, tables, r0, true);
 		ApplyOnDispatcherThread(obj, itemsToHideFormulaAndFormatting, itemsToRemoveObjects, itemsAreLocked, true);
@@ -172,7 +177,9 @@ switch (obj.type) {
 			if ((obj.ws).ListObjects.Count > 0) {
 			var exactInterval = (obj.ws).get_Range((obj.ws).Cells[obj.firstRow, obj.firstCol], (obj.ws).Cells[obj.firstRow + obj.rows - 1, obj.firstCol + obj.cols - 1]);
 			foreach(var l in (obj.ws).ListObjects) {
-			if(((ListObject)l).Range.Address.Contains(((Excel.Range)exactInterval).Address)){
+			var lr = ((ListObject)l).Range;
+			var ir = (Excel.Range)exactInterval;
+			if(lr.Row <= ir.Row && lr.Column <= ir.Column && lr.Row + lr.Rows.Count >= ir.Row + ir.Rows.Count && lr.Column + lr.Columns.Count >= ir.Column + ir.Columns.Count){
 			found = true;
 			break;
 			}
@@ -249,9 +256,11 @@ switch (obj.type) {
 			idPushFilters = f;
 			}
 		}
+		if(obj.partialType == PartialType.FULL_SHEET) restoreResponse = r3;
 		ProcessSheetUpdate(obj, idPush, tables, ref itemsToHideFormulaAndFormatting, ref itemsToRemoveObjects, ref itemsAreLocked, true, true, true);
 		if (idPushFilters != null)SyncTables(obj, tables, idPushFilters);
 		var result = PullSheetData(obj, r3, true, tables, true, true);
+		restoreResponse = null;
 		if(obj.partialType == PartialType.FULL_SHEET)
 			RestoreTables(obj, tables, r3, true);
 		ApplyOnDispatcherThread(obj, itemsToHideFormulaAndFormatting, itemsToRemoveObjects, itemsAreLocked, true);
@@ -353,8 +362,11 @@ if (obj.getPermission() == ViewPermissionType.READ_WRITE)
 // Sheet protection is applied last, after all table and cell changes.
 ProtectSheetOnDispatcher(obj);
         }
-    catch(LanlerioException mi){ throw mi;}
+    catch(LanlerioException mi){
+		if (restoreResponse != null) RestoreTables(obj, tables, restoreResponse, true);
+		throw mi;}
     catch (Exception mi) { 
+		if (restoreResponse != null) RestoreTables(obj, tables, restoreResponse, true);
 		Logger.Error("[ObjectProcessor]", mi);
 		Logger.Error("[ObjectProcessor] Inner exception: " + mi.InnerException);
        return -1;
