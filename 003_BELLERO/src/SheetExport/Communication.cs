@@ -19,6 +19,8 @@ namespace SheetExport
         #region Private Members
 
         private static NamedPipeClientStream notify_pipe = null;
+        // One per thread, so a request's cleanup closes only its own pipe.
+        [ThreadStatic]
         private static NamedPipeClientStream main_pipe = null;
         private static Thread notify_thread = null;
         /// <summary>
@@ -30,7 +32,7 @@ namespace SheetExport
         private static bool notify_client_exit = false;
 
         /// <summary>
-        /// Serializes SendRequest calls, which all share the static main_pipe field.
+        /// Serializes SendRequest calls.
         /// </summary>
         static public Object requestLock = new Object();
         #endregion
