@@ -291,9 +291,9 @@ namespace SheetExport
                 belleroObjCopy.remoteCols = -1;
                 belleroObjCopy.isAutomatic = false;
                 belleroObjCopy.partialType = PartialType.FULL_SHEET;
-                // Setting ws to the source sheet means both ranges compared below are this sheet's
-                // UsedRange.
-                belleroObjCopy.ws = sourceWorksheet;
+                // Setting ws to a new sheet means the ranges compared below are the source sheet's
+                // UsedRange and the copy sheet's UsedRange.
+                belleroObjCopy.ws = sourceWorkbook.Worksheets.Add() as Worksheet;
                 System.Threading.Thread.Sleep(10000);
                 int result5 = BackgroundSync.SynchronizeObject(belleroObjCopy);
                 Range sourceRangeAfterdDataRecieve = sourceWorksheet.UsedRange;
