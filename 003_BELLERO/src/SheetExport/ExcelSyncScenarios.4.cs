@@ -256,7 +256,10 @@ int sentChat1_2 = BackgroundSync.PublishView(BELLERO.Client.Common.ObjType.CHAT,
 nextAvaliableRange = sheet.Cells[localTestRangeEVEN.Row + localTestRangeEVEN.Rows.Count + 2, localTestRangeEVEN.Column];
 nextAvaliableRange.Select();
 
-BELLEROObj belleroObjFile2 = API.GetObjectList(browseRequest).belleroObjList[0];
+BELLEROObj belleroObjFile2 = null;
+foreach (var curObj in API.GetObjectList(browseRequest).belleroObjList) {
+if (curObj.description == name1_2) { belleroObjFile2 = curObj; break; }
+}
 belleroObjFile2.firstRow = nextAvaliableRange.Row;
 belleroObjFile2.firstCol = nextAvaliableRange.Column;
 belleroObjFile2.firstRemoteRow = 1;
@@ -272,7 +275,10 @@ int Sent2 = BackgroundSync.SynchronizeObject(belleroObjFile2);
 nextAvaliableRange = sheet.Cells[remoteTestRange2.Row + remoteTestRange2.Rows.Count + 2, remoteTestRange2.Column];
 object selected2 = nextAvaliableRange.Select();
 
-BELLEROObj belleroChatObj2 = API.GetObjectList(browseRequest).belleroObjList[0];
+BELLEROObj belleroChatObj2 = null;
+foreach (var curObj in API.GetObjectList(browseRequest).belleroObjList) {
+if (curObj.description == name2_2) { belleroChatObj2 = curObj; break; }
+}
 belleroChatObj2.firstRow = nextAvaliableRange.Row;
 belleroChatObj2.firstCol = nextAvaliableRange.Column;
 belleroChatObj2.firstRemoteRow = 1;
@@ -377,7 +383,7 @@ remoteStatusRange3[1, 1].Value2 = StringResources.GetResourceString(64922);
 wsObjList = BELLERO.Client.BELLEROObj.GetWsObjList(sheet);
 BELLEROObj imports_2=null;
 foreach (BELLEROObj o in wsObjList.list) {
-if (o.type == BELLERO.Client.Common.ObjType.FILE && o.getPermission() == BELLERO.Client.Common.ViewPermissionType.OWNER) {
+if (o.type == BELLERO.Client.Common.ObjType.CHAT && o.getPermission() == BELLERO.Client.Common.ViewPermissionType.OWNER) {
 if (o.description == name2_2) { imports_2 = o; break; }
 }
 }
@@ -398,7 +404,7 @@ if (retVal) break;
 wsObjList = BELLERO.Client.BELLEROObj.GetWsObjList(sheet);
 BELLEROObj imports_2_2=null;
 foreach (BELLEROObj o in wsObjList.list) {
-if (o.type == BELLERO.Client.Common.ObjType.FILE && o.getPermission() == BELLERO.Client.Common.ViewPermissionType.EDIT) {
+if (o.type == BELLERO.Client.Common.ObjType.CHAT && o.getPermission() == BELLERO.Client.Common.ViewPermissionType.EDIT) {
 if (o.description == name2_2) { imports_2_2 = o; break; }
 }
 }
