@@ -206,7 +206,7 @@ namespace SheetExport
                  (decimal)(0.0), "", "", new BELLERO.Client.Common.Culture((string)null), false));
             string JResult = PipeBridge.SendRequest(BELLERO.Client.Common.BELLEROGetType.LOGIN, loginJson);
             bool loginFailed = false;
-            if (!JResult.StartsWith("Exception."))
+            if (JResult.StartsWith("Exception."))
             {
                 try
                 {
@@ -345,7 +345,7 @@ namespace SheetExport
                 // saving, delete the temp file, restore credentials and log in again. It then
                 // returns an "Unsat" result.
                 BELLERO.Client.Core.RemoveAllEvents();
-                exportedWorkbook.Close(false, false);
+                if (exportedWorkbook != null) exportedWorkbook.Close(false, false);
                 BELLERO.Client.Core.AddAllEvents();
                 if (tempFile != "")
                 {
@@ -502,7 +502,7 @@ namespace SheetExport
             catch (Exception)
             {
                 BELLERO.Client.Core.RemoveAllEvents();
-                taskpaneWorkbook.Close(false, false);
+                if (taskpaneWorkbook != null) taskpaneWorkbook.Close(false, false);
                 BELLERO.Client.Core.AddAllEvents();
                 if (tempFile != "")
                 {
