@@ -135,7 +135,7 @@ namespace SheetExport
 
 
 
-                error = BELLEROObj.GetWsObjListInternal(ws).Count > 0;
+                error = BELLEROObj.GetWsObjListInternal(ws).Count == 0;
 
                 if (!error)
                 {
