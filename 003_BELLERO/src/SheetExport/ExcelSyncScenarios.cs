@@ -448,7 +448,7 @@ namespace SheetExport {
           int size,
           bool isNumeric) {
             string content = null;
-            string path = null;
+            string path = fileName;
             {
                 using (StreamReader reader = new StreamReader(path, Encoding.UTF8))
                     content = reader.ReadToEnd();
