@@ -146,10 +146,11 @@ namespace SheetExport
                 {
                     string matchSubPtn1 = "";
                     string matchSubPtn2 = "";
+                    int colIndex = columnMatch.Index + alphaColumnVal.Length - originalRef.Length;
                     try
                     {
-                        matchSubPtn1 = alphaColumnVal.Substring(0, columnMatch.Index);
-                        matchSubPtn2 = alphaColumnVal.Substring(columnMatch.Index, columnMatch.Length);
+                        matchSubPtn1 = alphaColumnVal.Substring(0, colIndex);
+                        matchSubPtn2 = alphaColumnVal.Substring(colIndex, columnMatch.Length);
                     }
                     catch (Exception ex)
                     {
@@ -159,7 +160,7 @@ namespace SheetExport
                     if (matchSubPtn1.Contains("$"))
                     {
                         try
-                        { parts[2] = alphaColumnVal.Substring(columnMatch.Index + columnMatch.Length); }
+                        { parts[2] = alphaColumnVal.Substring(colIndex + columnMatch.Length); }
                         catch (Exception ex)
                         {
                             Logger.Error("Error in ExcelFormulaCalculator().CalculateAndReplaceRelatives" + ": ", ex);
@@ -168,7 +169,7 @@ namespace SheetExport
                     } else
                     {
                         try
-                        { parts[2] = alphaColumnVal.Substring(columnMatch.Index + columnMatch.Length); }
+                        { parts[2] = alphaColumnVal.Substring(colIndex + columnMatch.Length); }
                         catch (Exception ex)
                         {
                             Logger.Error("Error in ExcelFormulaCalculator().CalculateAndReplaceRelatives" + ": ", ex);
@@ -189,16 +190,18 @@ namespace SheetExport
                     }
                 }
                 Regex rowNumber = new Regex(@"(?<colPatn>[\d]+)");
+                string rowBaseVal = alphaColumnVal;
                 foreach (Match rowMatch in rowNumber.Matches(alphaColumnVal))
                 {
                     string matchSubPtn1 = "";
                     string matchSubPtn2 = "";
                     string matchSubPtn3 = "";
+                    int rowIndex = rowMatch.Index + alphaColumnVal.Length - rowBaseVal.Length;
                     try
                     {
-                        matchSubPtn1 = alphaColumnVal.Substring(0, rowMatch.Index);
-                        matchSubPtn2 = alphaColumnVal.Substring(rowMatch.Index, rowMatch.Length);
-                        matchSubPtn3 = alphaColumnVal.Substring(rowMatch.Index + rowMatch.Length);
+                        matchSubPtn1 = alphaColumnVal.Substring(0, rowIndex);
+                        matchSubPtn2 = alphaColumnVal.Substring(rowIndex, rowMatch.Length);
+                        matchSubPtn3 = alphaColumnVal.Substring(rowIndex + rowMatch.Length);
                     }
                     catch (Exception ex)
                     {
@@ -465,6 +468,10 @@ namespace SheetExport
                                 }
                                 // A digit run beyond the Int32 range makes Convert.ToInt32 throw.
                                 // ShiftFormulaArray turns that into #REF.
+                                if (Convert.ToInt32(thisRef) + iMoveRows < 1)
+                                {
+                                    return RefErrorText;
+                                }
                                 string newRef = (Convert.ToInt32(thisRef) + iMoveRows).ToString();
                                 if (!rowKeyChanges.ContainsKey(thisRef))
                                 {
