@@ -431,7 +431,7 @@ namespace BELLERO.Client
                 // below turns that into false.
                 if (this.id == userObj.id || this.id.Equals(userObj.id))
                 {
-                    if (this.primary_email.email == userObj.primary_email.email || this.primary_email.email.Equals(userObj.primary_email.email))
+                    if (string.Equals(this.primary_email?.email, userObj.primary_email?.email))
                     {
                         if (this.ldap_username == userObj.ldap_username || this.ldap_username.Equals(userObj.ldap_username))
                         {
@@ -454,12 +454,12 @@ namespace BELLERO.Client
         }
 
         /// <summary>
-        /// Needs id, primary_email, ldap_username, first_name and last_name all non-null. The
-        /// address itself may be null and hashes as "".
+        /// Any of id, primary_email, ldap_username, first_name and last_name may be null. A null
+        /// field or address hashes as "".
         /// </summary>
         public override int GetHashCode()
         {
-            return this.id.GetHashCode() ^ (this.primary_email.email ?? "").GetHashCode() ^ this.ldap_username.GetHashCode() ^ this.first_name.GetHashCode() ^ this.last_name.GetHashCode();
+            return (this.id ?? "").GetHashCode() ^ (this.primary_email?.email ?? "").GetHashCode() ^ (this.ldap_username ?? "").GetHashCode() ^ (this.first_name ?? "").GetHashCode() ^ (this.last_name ?? "").GetHashCode();
         }
 
         /// <summary>
