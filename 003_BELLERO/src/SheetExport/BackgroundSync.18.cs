@@ -168,10 +168,15 @@ namespace SheetExport
                                                             response = PullSheetData(obss, pullResponse, false, wholeBlobs, true, true);
 
                                                             if (obss.partialType == PartialType.FULL_SHEET) {
-                                                                RestoreTables(obss, wholeBlobs, pullResponse, true);
+                                                                Dictionary<string, Table> tablesToRestore = wholeBlobs;
+                                                                wholeBlobs = null;
+                                                                RestoreTables(obss, tablesToRestore, pullResponse, true);
                                                                 ProtectSheetOnDispatcher(obss);
                                                             }
                                                         } catch (Exception e) {
+                                                            if (wholeBlobs != null) {
+                                                                RestoreTables(obss, wholeBlobs, pullResponse, true);
+                                                            }
                                                             // The view is marked with the failure state before
                                                             // the exception goes to the outer handler, which
                                                             // logs it and stops reading further lines.
