@@ -551,7 +551,7 @@ namespace BELLERO.Client.Common
         Reference = 206,
         STOCKS = 207,
         STREAM = 208,
-        SHARED_RANGE = CELL_RANGE,   // Core.2 sends its formulas under the same rule as BuildPutData's CELL_RANGE
+        SHARED_RANGE = CELL_RANGE,   // Core.UI_SheetChange sends its formulas under the same rule as BuildPutData's CELL_RANGE
         CHART_VIEW = 210,
         MARKET_IMAGE = 211,
         XLS = 212,
