@@ -14,8 +14,6 @@ using Timer = System.Windows.Forms.Timer;
 
 namespace SheetExport
 {
-    using T = System.String;
-
     internal partial class BackgroundSync
     {
         private delegate void ProtectSheetHandler(BELLEROObj obj);
@@ -157,14 +155,10 @@ namespace SheetExport
                     Array.Copy(valuesBefore, 1, beforeCopy, 0, valuesBefore.GetLength(0) * valuesBefore.GetLength(1));
                     // The user name is wrapped as a 1x1 array so all three entries share the same
                     // 2-D shape.
-                    string json = JsonConvert.SerializeObject(new Dictionary<string, object[,]> { { "usernames", (object[,])userNames }, { "values_after", (object[,])afterCopy }, { "values_before", (object[,])beforeCopy } }, Newtonsoft.Json.Formatting.Indented);
-                    T payload = json;
-                    T request = payload;
+                    string json = JsonConvert.SerializeObject(new Dictionary<string, object[,]> { { "usernames", userNames }, { "values_after", afterCopy }, { "values_before", beforeCopy } }, Newtonsoft.Json.Formatting.Indented);
                     // The service response is returned unchanged. Any exception, including a pipe
                     // failure, yields an empty string instead.
-                    T response = PipeBridge.SendRequest(BELLEROGetType.EDITING, request);
-                    T result = response;
-                    return result;
+                    return PipeBridge.SendRequest(BELLEROGetType.EDITING, json);
                 }
                 return string.Empty;
             }
