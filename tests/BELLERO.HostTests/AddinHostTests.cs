@@ -27,7 +27,7 @@ namespace BELLERO.Tests
     /// (OnConnection, GetCustomUI and its onLoad, CTPFactoryAvailable, OnStartupComplete). Run
     /// executes a step on that thread; dialogs the step opens are recorded and dismissed, or
     /// answered by the step's handler. The licence gives no client type here, so the fixture sets
-    /// it and a signed-in, activated config in code (PLAN decision 4).
+    /// it and a signed-in, activated config in code.
     /// </summary>
     public sealed class ExcelHostFixture
     {

@@ -2695,7 +2695,7 @@ namespace BELLERO.Client
             public static stdole.IPictureDisp PictureFromImage(Image image)
             {
                 // Mono has no OLE pictures (AxHost throws NotImplementedException); there the
-                // control goes without its picture (PLAN decision 6).
+                // control goes without its picture.
                 if (Type.GetType("Mono.Runtime") != null)
                 {
                     return null;

@@ -427,7 +427,7 @@ namespace BELLERO.Client
         /// <summary>
         /// DispatcherOperation.Wait. Mono's WindowsBase lacks it (NotImplementedException), so
         /// there the caller waits for the operation to complete or abort, pumping the dispatcher
-        /// when it is the dispatcher's own thread (PLAN decision 6). With untilDisabled (Dispatch), a
+        /// when it is the dispatcher's own thread. With untilDisabled (Dispatch), a
         /// background thread stops waiting once dispatching is disabled; the operation's result is then null.
         /// </summary>
         private static System.Windows.Threading.DispatcherOperationStatus WaitFor(System.Windows.Threading.DispatcherOperation operation, bool untilDisabled)
