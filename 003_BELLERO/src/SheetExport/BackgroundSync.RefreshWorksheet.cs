@@ -21,14 +21,14 @@ namespace SheetExport
 			Worksheet ws = (Worksheet)wb.ActiveSheet;
 
 			Logger.Info(StringResources.GetResourceString(49358));
-			int num = 0;
+			int objectCount = 0;
 			foreach (BELLEROObj belleRoObj in BELLEROObj.GetWbObjListInternal(wb))
 			{
 				if (belleRoObj.errorChart)
 				{
 					continue;
 				}
-				num++;
+				objectCount++;
 				try
 				{
 					UnprotectSheetOnDispatcher(belleRoObj);
@@ -103,13 +103,13 @@ namespace SheetExport
 			}
 			Core.TriggerBackgroundThreadActions();
 			ws.Activate();
-			Logger.Info(StringResources.GetResourceString(49566) + num + StringResources.GetResourceString(49627));
+			Logger.Info(StringResources.GetResourceString(49566) + objectCount + StringResources.GetResourceString(49627));
 		}
 
 		public static void RefreshWorksheet(Worksheet ws)
 		{
 			Logger.Info(StringResources.GetResourceString(49358));
-			int num = 0;
+			int objectCount = 0;
 			// The list lock is held for the whole loop, including the network pulls and the
 			// dispatched Excel work.
 			lock (BELLEROObj.BELLEROObjListLocker)
@@ -120,7 +120,7 @@ namespace SheetExport
 					{
 						continue;
 					}
-					num++;
+					objectCount++;
 					try
 					{
 						UnprotectSheetOnDispatcher(belleRoObj);
@@ -134,7 +134,7 @@ namespace SheetExport
 								tableToUpdate = new Dictionary<string, Table>();
 								CollectFullSheetTables(belleRoObj, tableToUpdate);
 							}
-							int num2 = PullSheetData(belleRoObj, pullResponse, false, tableToUpdate, true, true);
+							int result = PullSheetData(belleRoObj, pullResponse, false, tableToUpdate, true, true);
 							if (belleRoObj.partialType == PartialType.FULL_SHEET)
 							{
 								Dictionary<string, Table> tablesToRestore = tableToUpdate;
@@ -143,16 +143,16 @@ namespace SheetExport
 							}
 							// Only -1 is fatal. Other nonzero results still queue the follow-up
 							// action but leave the sequence number unchanged.
-							if (num2 == -1)
+							if (result == -1)
 							{
 								Logger.Error(StringResources.GetResourceString(49662));
 								throw new LanlerioException(Strings.GENERIC_NEW_ERROR);
 							}
-							if (Core.is2007 && Addin.myUserControl != null && num2 == 0)
+							if (Core.is2007 && Addin.myUserControl != null && result == 0)
 							{
 								SetIconState(belleRoObj, StringResources.GetResourceString(49729), false);
 							}
-							if (num2 == 0)
+							if (result == 0)
 							{
 								belleRoObj.sequenceNumber = pullResponse.seqNum;
 							}
@@ -204,23 +204,23 @@ namespace SheetExport
 					}
 				}
 				Core.TriggerBackgroundThreadActions();
-				Logger.Info(StringResources.GetResourceString(49566) + num + StringResources.GetResourceString(49627));
+				Logger.Info(StringResources.GetResourceString(49566) + objectCount + StringResources.GetResourceString(49627));
 			}
 		}
 
 		public static int RefreshWorksheetInteractive(Worksheet ws)
 		{
 			Logger.Info(StringResources.GetResourceString(49811));
-			int num = 0;
+			int objectCount = 0;
 			lock (BELLEROObj.BELLEROObjListLocker)
 			{
 				foreach (BELLEROObj belleRoObj in BELLEROObj.GetWsObjListInternal(ws))
 				{
 					Dictionary<string, Table> tableToUpdate = null;
 					PullResponse pullResponse = null;
-					List<NamedReference> list = new List<NamedReference>();
-					List<NamedReference> list2 = new List<NamedReference>();
-					bool flag = true;
+					List<NamedReference> itemsToHideFormulaAndFormatting = new List<NamedReference>();
+					List<NamedReference> itemsToRemoveObjects = new List<NamedReference>();
+					bool itemsAreLocked = true;
 					// Views with a nonzero permission are refreshed only when they are MERGE or
 					// MERGE_S.
 					if (belleRoObj.getPermission() != 0)
@@ -234,11 +234,11 @@ namespace SheetExport
 					{
 						continue;
 					}
-					bool flag2 = DetectChanges(belleRoObj, false);
+					bool hasChanges = DetectChanges(belleRoObj, false);
 					// Any answer other than Yes abandons the whole refresh, not just this view.
 					// Views already refreshed stay refreshed, and queued background actions are
 					// not triggered.
-					if (flag2)
+					if (hasChanges)
 					{
 						CustomMessageBox customMessageBox = new CustomMessageBox(Strings.WARNING_REFRESH_CONTAINS_DATA2SEND, Strings.MSGBOX_TITLE, MessageBoxButtons.YesNo, SystemIcons.Question.ToBitmap());
 						DialogResult ret = customMessageBox.ShowDialog();
@@ -247,13 +247,13 @@ namespace SheetExport
 							return -1;
 						}
 					}
-					num++;
+					objectCount++;
 					try
 					{
 						Range range = belleRoObj.GetRange();
-						// num is the 1-based position of this view among the views actually being
-						// refreshed.
-						if (ValidateRangeExport(belleRoObj, range, false, num) == -1)
+						// objectCount is the 1-based position of this view among the views actually
+						// being refreshed.
+						if (ValidateRangeExport(belleRoObj, range, false, objectCount) == -1)
 						{
 							range.Select();
 							return -1;
@@ -280,32 +280,32 @@ namespace SheetExport
 								text2 = item;
 							}
 						}
-						// ProcessSheetUpdate fills list, list2 and flag. These are applied only
-						// after the pulled data and the tables are in place. text is null when no
-						// file name matched.
-						ProcessSheetUpdate(belleRoObj, text, tableToUpdate, ref list, ref list2, ref flag, true, false, true);
+						// ProcessSheetUpdate fills itemsToHideFormulaAndFormatting, itemsToRemoveObjects
+						// and itemsAreLocked. These are applied only after the pulled data and the
+						// tables are in place. text is null when no file name matched.
+						ProcessSheetUpdate(belleRoObj, text, tableToUpdate, ref itemsToHideFormulaAndFormatting, ref itemsToRemoveObjects, ref itemsAreLocked, true, false, true);
 						if (text2 != null)
 						{
 							SyncTables(belleRoObj, tableToUpdate, text2);
 						}
-						int num2 = PullSheetData(belleRoObj, pullResponse, false, tableToUpdate, true, true);
+						int result = PullSheetData(belleRoObj, pullResponse, false, tableToUpdate, true, true);
 						if (belleRoObj.partialType == PartialType.FULL_SHEET)
 						{
 							Dictionary<string, Table> tablesToRestore = tableToUpdate;
 							tableToUpdate = null;
 							RestoreTables(belleRoObj, tablesToRestore, pullResponse, backup: true);
 						}
-						ApplyOnDispatcherThread(belleRoObj, list, list2, flag, true);
-						if (num2 == -1)
+						ApplyOnDispatcherThread(belleRoObj, itemsToHideFormulaAndFormatting, itemsToRemoveObjects, itemsAreLocked, true);
+						if (result == -1)
 						{
 							Logger.Error(StringResources.GetResourceString(49846));
 							throw new LanlerioException(Strings.GENERIC_NEW_ERROR);
 						}
-						if (Core.is2007 && Addin.myUserControl != null && num2 == 0)
+						if (Core.is2007 && Addin.myUserControl != null && result == 0)
 						{
 							SetIconState(belleRoObj, StringResources.GetResourceString(49729), false);
 						}
-						if (num2 == 0)
+						if (result == 0)
 						{
 							belleRoObj.sequenceNumber = pullResponse.seqNum;
 						}
@@ -345,7 +345,7 @@ namespace SheetExport
 					}
 				}
 				Core.TriggerBackgroundThreadActions();
-				Logger.Info(StringResources.GetResourceString(49566) + num + StringResources.GetResourceString(49627));
+				Logger.Info(StringResources.GetResourceString(49566) + objectCount + StringResources.GetResourceString(49627));
 			}
 			// Also returns 0 when no view was refreshed.
 			return 0;
