@@ -356,9 +356,7 @@ namespace SheetExport
                     int res = PullSheetData(obj, pull, false, linkedTables, setFocus, true);
                     if (obj.partialType == BELLERO.Client.PartialType.FULL_SHEET)
                     {
-                        Dictionary<string, BELLERO.Client.Table> tablesToRestore = linkedTables;
-                        linkedTables = null;
-                        RestoreTables(obj, tablesToRestore, pull, setFocus);
+                        RestoreTables(obj, linkedTables, pull, setFocus);
                     }
 
 
@@ -384,7 +382,8 @@ namespace SheetExport
                 }
                 catch (Exception ex)
                 {
-                    if (linkedTables != null && pull != null)
+                    // RestoreTables empties the map, so entries left mean tables still on holding sheets.
+                    if (linkedTables != null && linkedTables.Count > 0 && pull != null)
                     {
                         RestoreTables(obj, linkedTables, pull, setFocus);
                     }

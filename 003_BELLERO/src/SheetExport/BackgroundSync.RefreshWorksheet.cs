@@ -47,9 +47,7 @@ namespace SheetExport
 						{
 							// RestoreTables runs before the result check, so tables moved to other
 							// sheets are put back even when PullSheetData reports failure.
-							Dictionary<string, Table> tablesToRestore = tableToUpdate;
-							tableToUpdate = null;
-							RestoreTables(belleRoObj, tablesToRestore, pullResponse, backup: true);
+							RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
 						}
 						// Here any nonzero result counts as an error, while the per-sheet
 						// refreshes treat only -1 as one.
@@ -63,7 +61,8 @@ namespace SheetExport
 					}
 					catch (Exception ex2)
 					{
-						if (tableToUpdate != null)
+						// RestoreTables empties the map, so entries left mean tables still on holding sheets.
+						if (tableToUpdate != null && tableToUpdate.Count > 0)
 						{
 							RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
 						}
@@ -137,9 +136,7 @@ namespace SheetExport
 							int result = PullSheetData(belleRoObj, pullResponse, false, tableToUpdate, true, true);
 							if (belleRoObj.partialType == PartialType.FULL_SHEET)
 							{
-								Dictionary<string, Table> tablesToRestore = tableToUpdate;
-								tableToUpdate = null;
-								RestoreTables(belleRoObj, tablesToRestore, pullResponse, backup: true);
+								RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
 							}
 							// Only -1 is fatal. Other nonzero results still queue the follow-up
 							// action but leave the sequence number unchanged.
@@ -160,7 +157,8 @@ namespace SheetExport
 						}
 						catch (Exception ex2)
 						{
-							if (tableToUpdate != null)
+							// RestoreTables empties the map, so entries left mean tables still on holding sheets.
+							if (tableToUpdate != null && tableToUpdate.Count > 0)
 							{
 								RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
 							}
@@ -291,9 +289,7 @@ namespace SheetExport
 						int result = PullSheetData(belleRoObj, pullResponse, false, tableToUpdate, true, true);
 						if (belleRoObj.partialType == PartialType.FULL_SHEET)
 						{
-							Dictionary<string, Table> tablesToRestore = tableToUpdate;
-							tableToUpdate = null;
-							RestoreTables(belleRoObj, tablesToRestore, pullResponse, backup: true);
+							RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
 						}
 						ApplyOnDispatcherThread(belleRoObj, itemsToHideFormulaAndFormatting, itemsToRemoveObjects, itemsAreLocked, true);
 						if (result == -1)
@@ -313,7 +309,8 @@ namespace SheetExport
 					}
 					catch (Exception ex2)
 					{
-						if (tableToUpdate != null)
+						// RestoreTables empties the map, so entries left mean tables still on holding sheets.
+						if (tableToUpdate != null && tableToUpdate.Count > 0)
 						{
 							RestoreTables(belleRoObj, tableToUpdate, pullResponse, backup: true);
 						}

@@ -168,13 +168,12 @@ namespace SheetExport
                                                             response = PullSheetData(obss, pullResponse, false, wholeBlobs, true, true);
 
                                                             if (obss.partialType == PartialType.FULL_SHEET) {
-                                                                Dictionary<string, Table> tablesToRestore = wholeBlobs;
-                                                                wholeBlobs = null;
-                                                                RestoreTables(obss, tablesToRestore, pullResponse, true);
+                                                                RestoreTables(obss, wholeBlobs, pullResponse, true);
                                                                 ProtectSheetOnDispatcher(obss);
                                                             }
                                                         } catch (Exception e) {
-                                                            if (wholeBlobs != null) {
+                                                            // RestoreTables empties the map, so entries left mean tables still on holding sheets.
+                                                            if (wholeBlobs != null && wholeBlobs.Count > 0) {
                                                                 RestoreTables(obss, wholeBlobs, pullResponse, true);
                                                             }
                                                             // The view is marked with the failure state before
