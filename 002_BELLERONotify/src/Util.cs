@@ -250,8 +250,6 @@ namespace BELLERO.Notify
                 RSACryptoServiceProvider provider = new RSACryptoServiceProvider(2048);
                 provider.FromXmlString(text);
 
-                File.Copy(newKeyPath, destPrivateKeyPath, true);
-
                 //post public key
                 string publicKey = provider.ToXmlString(false);
                 PublicKey publicKeyObj = new PublicKey(null, null, null, null,publicKey);
@@ -263,6 +261,9 @@ namespace BELLERO.Notify
                     log.Error("Error registering public key at server.");
                     throw new Exception(response);
                 }
+
+                // The old key is replaced only once the server holds the new public half.
+                File.Copy(newKeyPath, destPrivateKeyPath, true);
             }
             catch (Exception e)
             {

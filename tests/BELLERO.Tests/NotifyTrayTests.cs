@@ -68,6 +68,13 @@ namespace BELLERO.Tests
 
                     host.StopServer();
                     notify.Next(l => IsStatus(l, false), 20000);
+                    // A key update the server cannot take answers False and keeps the old key.
+                    string keyFile = Path.Combine(host.DataFolder, "u1", "privateKey.xml");
+                    string oldKey = File.ReadAllText(keyFile);
+                    string newKey = Path.Combine(host.Root, "key.xml");
+                    File.WriteAllText(newKey, new System.Security.Cryptography.RSACryptoServiceProvider(2048).ToXmlString(true));
+                    Assert.Equal("False", host.Request(Newtonsoft.Json.JsonConvert.SerializeObject(new { type = BELLERO.Client.Common.BELLEROGetType.UpdateKey, body = newKey })));
+                    Assert.Equal(oldKey, File.ReadAllText(keyFile));
                     host.StartServer();
                     // The retry opens a new session after the base delay of 10 s.
                     notify.Next(l => IsStatus(l, true), 30000);

@@ -97,6 +97,10 @@ namespace SheetExport
 			for (int i = 0; i < size; i++)
 			{
 				int index = r.Next(int.MaxValue) % txt.Length;
+				// A leading ' = + or - would make the spreadsheet store the text as a prefix or a
+				// formula, so the first character is drawn again until it is none of them.
+				while (i == 0 && "'=+-".IndexOf(txt[index]) >= 0)
+					index = r.Next(int.MaxValue) % txt.Length;
 				builder.Append(txt.Substring(index, 1));
 			}
 			return builder.ToString();

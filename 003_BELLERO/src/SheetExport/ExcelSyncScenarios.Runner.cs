@@ -291,7 +291,7 @@ namespace SheetExport
                 File.WriteAllText(firstTempPath, "WRITING", Encoding.ASCII);
                 if (tester.RunAllTests())
                 {
-                    File.WriteAllText(firstTempPath, "FAILED_TEST_MANAGER_EXCEPTION", Encoding.ASCII);
+                    File.WriteAllText(firstTempPath, "SUCCESS", Encoding.ASCII);
                 }
                 else
                 {

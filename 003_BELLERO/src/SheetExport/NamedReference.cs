@@ -41,11 +41,11 @@ namespace SheetExport
 			Regex regex2 = new Regex(StringResources.GetResourceString(19028) + Regex.Escape(oldName) + StringResources.GetResourceString(56536));
 			if (regex.IsMatch(this.Name) || regex2.IsMatch(this.Name))
 			{
-				this.Name = regex.Replace(this.Name, StringResources.GetResourceString(45376) + newName + StringResources.GetResourceString(56541));
+				this.Name = (regex.IsMatch(this.Name) ? regex : regex2).Replace(this.Name, StringResources.GetResourceString(45376) + newName + StringResources.GetResourceString(56541));
 			}
 			if (regex.IsMatch(this.Address) || regex2.IsMatch(this.Address))
 			{
-				this.Address = regex.Replace(this.Address, StringResources.GetResourceString(45376) + newName + StringResources.GetResourceString(56541));
+				this.Address = (regex.IsMatch(this.Address) ? regex : regex2).Replace(this.Address, StringResources.GetResourceString(45376) + newName + StringResources.GetResourceString(56541));
 			}
 			regex = new Regex(StringResources.GetResourceString(56546) + Regex.Escape(oldName) + StringResources.GetResourceString(56551));
 			regex2 = new Regex(StringResources.GetResourceString(56558) + Regex.Escape(oldName) + StringResources.GetResourceString(56643));
